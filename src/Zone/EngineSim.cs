@@ -1,0 +1,5 @@
+using TelnoVel;
+
+namespace TelnoVel.Lotus.Zone
+{
+}

@@ -16,7 +16,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Net;
-using TelnoVel.Lotus.Entities;
 using TelnoVel.Lotus.Gui;
 using TelnoVel.Lotus.Scenes;
 
@@ -550,7 +549,10 @@ namespace TelnoVel.Lotus
                 // If the name failed to load, GetSound returns null and this call throws. That
                 // exception, like any failure from Play, is swallowed by the catch below, so
                 // PlaySound never throws to its caller.
-                GetSound(name).Play(GameMain.Instance.Info.volumeSoundEffects, 0.0f, 0.0f);
+                SoundEffectInstance instance = GetSound(name).CreateInstance();
+                instance.Volume = GameMain.Instance.Info.volumeSoundEffects;
+                instance.Play();
+                _soundInstances.Add(instance);
             }
             catch
             {

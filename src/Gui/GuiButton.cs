@@ -14,9 +14,6 @@ using Microsoft.Xna.Framework.Input;
 
 namespace TelnoVel.Lotus.Gui
 {
-    // This gets fired when a button is released
-    public delegate void GuiButtonPressedEventHandler(GuiButton button, PlayerIndex pidx);
-
     public class GuiButton : GuiObject
     {
         /// <summary>

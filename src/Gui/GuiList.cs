@@ -17,9 +17,6 @@ using Microsoft.Xna.Framework.Input;
 
 namespace TelnoVel.Lotus.Gui
 {
-    public delegate void GuiListPressedEventHandler(GuiListItem item, PlayerIndex idx);
-    public delegate void GuiListSelectionChangedEventHandler(GuiListItem oldItem, GuiListItem newItem);
-
     public class GuiList : GuiObject
     {
         public event GuiListPressedEventHandler OnPressed;

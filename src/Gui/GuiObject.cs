@@ -15,6 +15,8 @@ namespace TelnoVel.Lotus.Gui
             Right   = 2,
             Top     = 4,
             Bottom  = 8,
+            RightBottom = Right | Bottom,
+            All     = Left | Right | Top | Bottom,
         }
         
         protected List<GuiObject>   _children = new List<GuiObject>();

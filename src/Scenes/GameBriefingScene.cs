@@ -97,7 +97,7 @@ namespace TelnoVel.Lotus.Scenes
 		{
 			GameInfo info = GameMain.Instance.Info;
 
-			if (navDir == NavigateDir.In)
+			if (navDir == NavigateDir.Forward)
 			{
 				string key = info.GetScenarioBriefingKey(info.GameScenario);
 				if (GameMain.Instance.Strings.HasVoice(key))

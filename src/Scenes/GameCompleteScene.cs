@@ -10,8 +10,6 @@ using Microsoft.Xna.Framework.Storage;
 using TelnoVel.Lotus.Gui;
 using TelnoVel.Lotus.Network;
 using TelnoVel.Lotus.Zone;
-using XNAHelper;
-using XNAHelper.Streams;
 
 namespace TelnoVel.Lotus.Scenes
 {

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using TelnoVel.Lotus.Network;
-using TelnoVel.Lotus.Audio;
 using TelnoVel.Lotus.Gui;
 using TelnoVel.Lotus.Zone;
 
@@ -67,7 +66,7 @@ namespace TelnoVel.Lotus.Scenes
 		{
 			if (btn == Buttons.A)
 			{
-				GameClient client = GameMain.Instance.Client;
+				ZoneClient client = GameMain.Instance.Client;
 				// This only advances the client state. The scene change itself happens in OnUpdate
 				// once the state reads briefing.
 				client.NextState();
@@ -86,7 +85,7 @@ namespace TelnoVel.Lotus.Scenes
 		{
 			if (key == Keys.Enter)
 			{
-				GameClient client = GameMain.Instance.Client;
+				ZoneClient client = GameMain.Instance.Client;
 				client.NextState();
 			}
 			else if ((key == Keys.Escape) || (key == Keys.Back))

@@ -28,7 +28,7 @@ namespace TelnoVel.Lotus.Scenes
             }
 
             TimeSpan campaignPlayTime = TimeSpan.FromSeconds(info.campaignGameStats.totalPlayTime);
-            SetText(240, 310, String.Format(st.Get("LabelStatTotalPlayTime"), campaignPlayTime.Hours, campaignPlayTime.Minutes, campaignPlayTime.Seconds));
+            SetText(240, 310, String.Format(st.Get("LabelStatTotalPlayTime"), (int)campaignPlayTime.TotalHours, campaignPlayTime.Minutes, campaignPlayTime.Seconds));
             SetText(240, 340, String.Format(st.Get("LabelStatPlayerDeaths"), info.campaignGameStats.playerDeaths));
             SetText(240, 380, st.Get("LabelStatEnemyShips"));
             SetText(270, 410, String.Format(st.Get("LabelStatDestroyed"), info.campaignGameStats.enemyShipsTotalDestroyed));
@@ -49,7 +49,7 @@ namespace TelnoVel.Lotus.Scenes
             }
 
             TimeSpan skirmishPlayTime = TimeSpan.FromSeconds(info.skirmishGameStats.totalPlayTime);
-            SetText(640, 310, String.Format(st.Get("LabelStatTotalPlayTime"), skirmishPlayTime.Hours, skirmishPlayTime.Minutes, skirmishPlayTime.Seconds));
+            SetText(640, 310, String.Format(st.Get("LabelStatTotalPlayTime"), (int)skirmishPlayTime.TotalHours, skirmishPlayTime.Minutes, skirmishPlayTime.Seconds));
             SetText(640, 340, String.Format(st.Get("LabelStatPlayerDeaths"), info.skirmishGameStats.playerDeaths));
             SetText(640, 380, st.Get("LabelStatEnemyShipsAI"));
             SetText(670, 410, String.Format(st.Get("LabelStatDestroyed"), info.skirmishGameStats.enemyShipsAiDestroyed));

@@ -6,9 +6,6 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
-using XNAHelper;
-using XNAHelper.Animation;
-using XNAHelper.Streams;
 
 namespace TelnoVel.Lotus.Zone
 {

@@ -1,4 +1,3 @@
-using TelnoVel.XSI.Components;
 using Microsoft.Xna.Framework;
 
 namespace TelnoVel.Lotus.Zone

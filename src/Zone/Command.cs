@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using TelnoVel.Lotus.Network;
-using TelnoVel.Lotus.Util;
 
 namespace TelnoVel.Lotus.Zone
 {

@@ -1,4 +1,3 @@
-using TelnoVel.XSI.Components;
 
 namespace TelnoVel.Lotus.Zone
 {

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 
-using BelbeRa.Quill;
 
 namespace TelnoVel.Lotus.Zone
 {

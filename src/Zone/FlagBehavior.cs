@@ -1,16 +1,7 @@
 using Microsoft.Xna.Framework;
-using TelnoVel.XSI.Components;
 
 namespace TelnoVel.Lotus.Zone
 {
-	public interface IFlagBehaviorNotify
-	{
-		void OnFlagCaptured(FlagBehavior flag, Entity entity, Entity target);
-		void OnFlagReleased(FlagBehavior flag, Entity entity);
-		void OnFlagReturnHome(FlagBehavior flag, Entity entity);
-        void OnFlagLeaveHome(FlagBehavior flag, Entity entity);
-	}
-
 	public class FlagBehavior : Behavior
 	{
 		const float _captureDist = 25f;

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 
-using BelbeRa.Quill;
 
 namespace TelnoVel.Lotus.Zone
 {

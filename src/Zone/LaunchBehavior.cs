@@ -1,8 +1,6 @@
 using System.Linq;
 using Microsoft.Xna.Framework;
 
-using LogLevel = TelnoVel.Lotus.Logger.LogLevel;
-using BelbeRa.Quill;
 
 namespace TelnoVel.Lotus.Zone
 {

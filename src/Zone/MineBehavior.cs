@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using TelnoVel.XSI.Components;
 
 namespace TelnoVel.Lotus.Zone
 {

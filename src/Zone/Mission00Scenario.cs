@@ -313,7 +313,7 @@ namespace TelnoVel.Lotus.Zone
             base.Update(gameTime);
 
             // Check if we are out of missiles
-            if (ObjectiveResult == Result.Pending)
+            if (ObjectiveResult == Result.Incomplete)
             {
                 int ammo = 0;
 
@@ -386,7 +386,7 @@ namespace TelnoVel.Lotus.Zone
         {
             base.Update(gameTime);
 
-            if (ObjectiveResult == Result.Pending)
+            if (ObjectiveResult == Result.Incomplete)
             {
                 float radius = _circle.Bounds.Radius;
 

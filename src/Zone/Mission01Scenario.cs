@@ -124,19 +124,19 @@ namespace TelnoVel.Lotus.Zone
             AddLandingObjective();
 
             // patrol within area
-            AddPatrol(Team.Hostile, "drone1", 3, new List<Vector3>()
+            AddPatrol(Team.Enemy, "drone1", 3, new List<Vector3>()
             {
                 new Vector3(2500, 0, -750),
                 new Vector3(-500, 0, -750),
             });
-            AddPatrol(Team.Hostile, "drone1", 3, new List<Vector3>()
+            AddPatrol(Team.Enemy, "drone1", 3, new List<Vector3>()
             {
                 new Vector3(-500, 0, -1000),
                 new Vector3(2500, 0, -1000),
             });
 
             // patrol around all satellites
-            AddPatrol(Team.Hostile, "drone1", 4, new List<Vector3>()
+            AddPatrol(Team.Enemy, "drone1", 4, new List<Vector3>()
             {
                 new Vector3(-750, 0, -1250),
                 new Vector3(1000, 0, -2750),
@@ -144,7 +144,7 @@ namespace TelnoVel.Lotus.Zone
             });
 
             // patrol around second satellite
-            AddPatrol(Team.Hostile, "drone1", 2, new List<Vector3>()
+            AddPatrol(Team.Enemy, "drone1", 2, new List<Vector3>()
             {
                 new Vector3(1600, 0, -1650),
                 new Vector3(1000, 0, -2000),
@@ -186,7 +186,7 @@ namespace TelnoVel.Lotus.Zone
         void trigger1_OnTriggerDeactivate(ScenarioTrigger trigger)
         {
             // cancel upload
-            if (_objectives[0].ObjectiveResult == MissionObjective.Result.None)
+            if (_objectives[0].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M01_UploadVirusCancel");
                 _server.SendShowTimer(string.Empty, 0f);
@@ -197,7 +197,7 @@ namespace TelnoVel.Lotus.Zone
         void trigger1_OnTriggerActivate(ScenarioTrigger trigger)
         {
             // start upload
-            if (_objectives[0].ObjectiveResult == MissionObjective.Result.None)
+            if (_objectives[0].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M01_UploadVirusStart");
                 _server.SendShowTimer("M01_UploadVirusTimer", 15f);
@@ -216,7 +216,7 @@ namespace TelnoVel.Lotus.Zone
         void trigger2_OnTriggerDeactivate(ScenarioTrigger trigger)
         {
             // cancel upload
-            if (_objectives[1].ObjectiveResult == MissionObjective.Result.None)
+            if (_objectives[1].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M01_UploadVirusCancel");
                 _server.SendShowTimer(string.Empty, 0f);
@@ -227,7 +227,7 @@ namespace TelnoVel.Lotus.Zone
         void trigger2_OnTriggerActivate(ScenarioTrigger trigger)
         {
             // start upload
-            if (_objectives[1].ObjectiveResult == MissionObjective.Result.None)
+            if (_objectives[1].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M01_UploadVirusStart");
                 _server.SendShowTimer("M01_UploadVirusTimer", 15f);
@@ -246,7 +246,7 @@ namespace TelnoVel.Lotus.Zone
         void trigger3_OnTriggerDeactivate(ScenarioTrigger trigger)
         {
             // cancel upload
-            if (_objectives[2].ObjectiveResult == MissionObjective.Result.None)
+            if (_objectives[2].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M01_UploadVirusCancel");
                 _server.SendShowTimer(string.Empty, 0f);
@@ -257,7 +257,7 @@ namespace TelnoVel.Lotus.Zone
         void trigger3_OnTriggerActivate(ScenarioTrigger trigger)
         {
             // start upload
-            if (_objectives[2].ObjectiveResult == MissionObjective.Result.None)
+            if (_objectives[2].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M01_UploadVirusStart");
                 _server.SendShowTimer("M01_UploadVirusTimer", 15f);

@@ -75,7 +75,7 @@ namespace TelnoVel.Lotus.Zone
                 }
 
                 //Add the ship, make sure he'll open fire and attack our wing
-                Entity entity = _server.AddEntity(Team.Enemy, entityName, position, (float)(_rand.NextDouble() * Math.PI * 2));
+                Entity entity = _server.AddEntity((int)Team.Enemy, entityName, position, (float)(_rand.NextDouble() * Math.PI * 2));
                 entity.Behaviors.Add(new AmbushBehavior(_server, entity));
                 entity.Behaviors.Add(new AttackEnemiesBehavior(_server, entity));
                 entity.Behaviors.Add(new WeaponTargetBehavior(_server, entity, WeaponTargetBehavior.Filter.AllEnemies));
@@ -121,7 +121,7 @@ namespace TelnoVel.Lotus.Zone
         private void objective1_OnSuccess()
         {
             //If we succeeded, fix up our wingman, and set him to follow the wingLeader.   Also get the amount of remaining ships
-            if (_objectives[1].ObjectiveResult == MissionObjectiveResult.Success)
+            if (_objectives[0].ObjectiveResult == MissionObjective.Result.Succeeded)
             {
                 if (_victim.Terminate)
                 {

@@ -1,9 +1,7 @@
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
 using TelnoVel.Lotus.Network;
-using BelbeRa.Quill;
 
-using LogLevel = TelnoVel.Lotus.Logger.LogLevel;
 
 namespace TelnoVel.Lotus.Zone
 {

@@ -188,7 +188,7 @@ namespace TelnoVel.Lotus.Zone
         {
             // The objectives can finish in either order, so the hint to do the other one is sent
             // only while that one is still pending.
-            if (_objectives[1].ObjectiveResult == MissionObjective.Result.Pending)
+            if (_objectives[1].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M07_FightersLandedNowDestroyBombers");
             }
@@ -196,7 +196,7 @@ namespace TelnoVel.Lotus.Zone
 
         private void objective2_OnSuccess()
         {
-            if (_objectives[0].ObjectiveResult == MissionObjective.Result.Pending)
+            if (_objectives[0].ObjectiveResult == MissionObjective.Result.Incomplete)
             {
                 _server.SendLogMessage("M07_BombersDestroyedNowLandFighters");
             }
@@ -240,7 +240,7 @@ namespace TelnoVel.Lotus.Zone
             base.Update(gameTime);
 
             // With no fighters added, the objective is never evaluated and stays pending.
-            if (ObjectiveResult == Result.Pending && _fightersToLand.Count > 0)
+            if (ObjectiveResult == Result.Incomplete && _fightersToLand.Count > 0)
             {
                 int remaining = 0; 
 

@@ -32,9 +32,9 @@ namespace TelnoVel.Lotus.Zone
 			
 			// Add objectives to destroy patrols and satellites at waypoints.
 			MissionObjectiveDestroyEntities objective1 = new MissionObjectiveDestroyEntities (this);
-			objective1.AddEntity(AddPatrol(Team.Hive, "ship3", 1, 
+			objective1.AddEntity(AddPatrol(Team.Enemy, "ship3", 1, 
 				new List<Vector3>() { new Vector3(-2000, 0, -2100), new Vector3(1000, 0, -2100) }));
-			objective1.AddEntity(AddPatrol(Team.Hive, "ship1", 1, 
+			objective1.AddEntity(AddPatrol(Team.Enemy, "ship1", 1, 
 				new List<Vector3>() { new Vector3(2000, 0, -1900), new Vector3(-1000, 0, -1900) }));
 			objective1.AddEntity (_server.AddEntity (1, "satellite3", _waypoints [0].Position, -MathHelper.PiOver2));
 			objective1.OnSuccess += objective1_OnSuccess;
@@ -42,9 +42,9 @@ namespace TelnoVel.Lotus.Zone
 			AddObjective (objective1);
 			
 			MissionObjectiveDestroyEntities objective2 = new MissionObjectiveDestroyEntities (this);
-			objective2.AddEntity(AddPatrol(Team.Hive, "ship1", 1, 
+			objective2.AddEntity(AddPatrol(Team.Enemy, "ship1", 1, 
 				new List<Vector3>() { new Vector3(-2000, 0, -4100), new Vector3(1000, 0, -4100) }));
-			objective2.AddEntity(AddPatrol(Team.Hive, "ship3", 2, 
+			objective2.AddEntity(AddPatrol(Team.Enemy, "ship3", 2, 
 				new List<Vector3>() { new Vector3(2000, 0, -3900), new Vector3(-1000, 0, -3900) }));
 			objective2.AddEntity (_server.AddEntity (1, "satellite3", _waypoints [1].Position, -MathHelper.PiOver2));
 			objective2.OnSuccess += objective2_OnSuccess;
@@ -52,9 +52,9 @@ namespace TelnoVel.Lotus.Zone
 			AddObjective (objective2);
 			
 			MissionObjectiveDestroyEntities objective3 = new MissionObjectiveDestroyEntities (this);
-			objective3.AddEntity(AddPatrol(Team.Hive, "ship3", 2, 
+			objective3.AddEntity(AddPatrol(Team.Enemy, "ship3", 2, 
 				new List<Vector3>() { new Vector3(-2000, 0, -6100), new Vector3(1000, 0, -6100) }));
-			objective3.AddEntity(AddPatrol(Team.Hive, "ship3", 2, 
+			objective3.AddEntity(AddPatrol(Team.Enemy, "ship3", 2, 
 				new List<Vector3>() { new Vector3(2000, 0, -5900), new Vector3(-1000, 0, -5900) }));
 			objective3.AddEntity (_server.AddEntity (1, "satellite3", _waypoints [2].Position, -MathHelper.PiOver2));
 			objective3.OnSuccess += objective3_OnSuccess;

@@ -14,7 +14,7 @@ namespace TelnoVel.Lotus.Zone
         {
             float heading = -MathHelper.PiOver2;
 
-            Entity levi = _server.AddEntity(Team.Enemy, "capital3", position, heading);
+            Entity levi = _server.AddEntity((int)Team.Enemy, "capital3", position, heading);
             levi.Behaviors.Add(new WeaponTargetBehavior(_server, levi, WeaponTargetBehavior.Filter.AllEnemies));
             levi.Behaviors.Add(new WeaponTriggerBehavior(levi));
             levi.Target = _playerCarrier;

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using TelnoVel.XSI.Components;
 
 namespace TelnoVel.Lotus.Zone
 {
@@ -17,7 +16,7 @@ namespace TelnoVel.Lotus.Zone
 		{
 			base.Update(gameTime);
 
-            if (ObjectiveResult == Result.Undecided)
+            if (ObjectiveResult == Result.Incomplete)
             {
                 int count = 0;
                 float radius = _circle.Bounds.Radius;

@@ -19,7 +19,7 @@ namespace TelnoVel.Lotus.Zone
             base.Update(gameTime);
 
             // fail objective if satellite is destroyed or strays away from circle
-            if (ObjectiveResult == Result.None)
+            if (ObjectiveResult == Result.Incomplete)
             {
                 if (_satellite.Terminate)
                 {

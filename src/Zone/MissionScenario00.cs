@@ -1,9 +1,7 @@
 #region Using Statements
 using System;
 using System.Collections.Generic;
-using XSIX.Data.Nav3D.Zone;
 using TelnoVel.Lotus.Network;
-using TelnoVel.Lotus.Common;
 using Microsoft.Xna.Framework;
 using System.Linq;
 #endregion

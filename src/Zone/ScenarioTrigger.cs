@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework;
 
 namespace TelnoVel.Lotus.Zone
 {
-    public delegate void ScenarioTriggerEvent(ScenarioTrigger trigger);
-
     // Determines a way for the mission to activate triggers.
     public class ScenarioTrigger
     {

@@ -4,8 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using TelnoVel.Lotus.Network;
 
-using LogLevel = TelnoVel.Lotus.Logger.LogLevel;
-using BelbeRa.Quill;
 
 namespace TelnoVel.Lotus.Zone
 {

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TelnoVel.XSI.Components;
 using Microsoft.Xna.Framework;
 
 namespace TelnoVel.Lotus.Zone

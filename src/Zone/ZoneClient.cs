@@ -6,13 +6,11 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Net;
-using XNAext;
 using System.Text;
 using TelnoVel.Lotus.Gui;
 using TelnoVel.Lotus.ParticleSystems;
 using TelnoVel.Lotus.BloomPostprocess;
 using TelnoVel.Lotus.Network;
-using XSIXNARuntime;
 
 namespace TelnoVel.Lotus.Zone
 {
@@ -404,7 +402,7 @@ namespace TelnoVel.Lotus.Zone
                 else if (entity.Explosion == Entity.ExplosionEnum.Small)
                 {
                     // spawn some less massive explosions
-                    for (int i = 0; i < GameConstants.BigExplosionParticles; i++)
+                    for (int i = 0; i < GameConstants.SmallExplosionParticles; i++)
                     {
                         _explosionParticles.AddParticle(entity.Position, entity.Velocity);
                     }
@@ -1095,7 +1093,7 @@ namespace TelnoVel.Lotus.Zone
                     bool targetRequired = false;
                     foreach (Entity.Weapon weapon in _playerShip.Weapons)
                     {
-                        if (weapon.requireTarget && weapon.state == Entity.Weapon.State.ON && weapon.target == null && _playerShip.Trigger[(int)weapon.trigger])
+                        if (weapon.requireTarget && weapon.state == Entity.Weapon.State.Idle && weapon.target == null && _playerShip.Trigger[(int)weapon.trigger])
                         {
                             targetRequired = true;
                             break;
@@ -1110,7 +1108,7 @@ namespace TelnoVel.Lotus.Zone
                             {
                                 foreach (Entity.Weapon weapon in _playerShip.Weapons)
                                 {
-                                    if (weapon.requireTarget && weapon.state == Entity.Weapon.State.ON && _playerShip.Trigger[(int)weapon.trigger] && Helpers.CheckWeaponArcAndRange(_playerShip, weapon, target, null, false))
+                                    if (weapon.requireTarget && weapon.state == Entity.Weapon.State.Idle && _playerShip.Trigger[(int)weapon.trigger] && Helpers.CheckWeaponArcAndRange(_playerShip, weapon, target, null, false))
                                     {
                                         _playerShip.Target = target;
                                         break;
@@ -1241,7 +1239,7 @@ namespace TelnoVel.Lotus.Zone
                     angleTarget = (_playerShip.Command as DirectionalMoveCommand).Angle;
                     thrustMagnitudeTarget = (_playerShip.Command as DirectionalMoveCommand).Thrust;
                 }
-                if (GameMain.Instance.Info.inputMode == InputMode.Relative)
+                if (GameMain.Instance.Info.inputMode == InputMode.Directional)
                 {
                     if (doDirectionalMove || thumbX != 0.0f || thumbY != 0.0f)
                     {
@@ -1351,7 +1349,7 @@ namespace TelnoVel.Lotus.Zone
                                 {
                                     foreach (EntityBounds bounds in target.EntityBounds)
                                     {
-                                        if ((bounds.BoundsType == EntityBounds.BoundsTypeEnum.Ship && !entity.ShieldsRaised) ||
+                                        if ((bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull && !entity.ShieldsRaised) ||
                                             (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Shields && entity.ShieldsRaised))
                                         {
                                             List<Line> lines = bounds.GetTransformedLines(target.TransformNoRotate);
@@ -1681,7 +1679,7 @@ namespace TelnoVel.Lotus.Zone
                             float beamEndT = 1.0f;
                             foreach (EntityBounds bounds in weaponTarget.EntityBounds)
                             {
-                                if (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Ship ||
+                                if (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull ||
                                     (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Shields &&
                                     weaponTarget.ShieldsRaised
                                     ))
@@ -2319,7 +2317,7 @@ namespace TelnoVel.Lotus.Zone
                         Texture2D texIcon = GameMain.Instance.Assets.GetTexture(weapon.fixtureName + "_icon");
                         if (weapon.state != Entity.Weapon.State.Reloading)
                         {
-                            bool hasAmmo = (weapon.type == Entity.Weapon.Type.Energy || weapon.currentAmmo > 0);
+                            bool hasAmmo = (weapon.type == Entity.Weapon.Type.Beam || weapon.currentAmmo > 0);
                             spriteBatch.Draw(texIcon, new Rectangle(weaponsX, y, 32, 32), hasAmmo ? weaponColor : weaponColorEmpty);
                         }
                         else

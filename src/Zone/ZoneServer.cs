@@ -149,7 +149,7 @@ namespace TelnoVel.Lotus.Zone
       if (prevState != _state)
         return;
 
-      if (_state == ZoneState.BeforeBegin)
+      if (_state == ZoneState.Idle)
       {
         if (_scenario.HasStory())
           _state = ZoneState.PreGame_Story;
@@ -1117,7 +1117,7 @@ namespace TelnoVel.Lotus.Zone
       if (!damagedEntity.Terminate && damagedEntity.CurrentHitPoints <= 0)
       {
         damagedEntity.Terminate = true;
-        if (damagedEntity.Owner == null && damagedEntity.Category != Entity.CategoryEnum.Crate)
+        if (damagedEntity.Owner == null && !damagedEntity.Name.StartsWith("crate"))
         {
           if (sourceEntity != null && sourceEntity.Team != damagedEntity.Team && sourceEntity.Player != null && sourceEntity.Player.Stats != null)
           {

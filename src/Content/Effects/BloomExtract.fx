@@ -1,0 +1,2 @@
+// Placeholder effect: only the parameters the game sets.
+float BloomThreshold;

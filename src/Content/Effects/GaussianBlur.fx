@@ -1,0 +1,3 @@
+// Placeholder effect: only the parameters the game sets.
+float SampleWeights[15];
+float2 SampleOffsets[15];

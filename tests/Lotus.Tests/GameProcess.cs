@@ -1,0 +1,116 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+
+namespace TelnoVel.Lotus.Tests
+{
+    /// <summary>
+    /// Runs the game as a player does (Program.Main in its own process), types keys on its
+    /// standard input and reads the screens it prints.
+    /// </summary>
+    public sealed class GameProcess : IDisposable
+    {
+        readonly Process _process;
+        readonly List<string> _screens = new List<string>();
+        readonly StringWriter _output = new StringWriter();
+        string _current;
+
+        public GameProcess(string storage, string gamertag = "Tester", params string[] arguments)
+        {
+            string folder = AppContext.BaseDirectory;
+            var info = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+                WorkingDirectory = folder,
+            };
+            info.ArgumentList.Add(Path.Combine(folder, "Lotus.dll"));
+            foreach (string argument in arguments)
+                info.ArgumentList.Add(argument);
+            info.Environment["LOTUS_STORAGE"] = storage;
+            info.Environment["LOTUS_GAMERTAG"] = gamertag;
+            _process = Process.Start(info);
+            _process.OutputDataReceived += (s, e) => Collect(e.Data);
+            _process.ErrorDataReceived += (s, e) => { lock (_screens) _output.WriteLine(e.Data); };
+            _process.BeginOutputReadLine();
+            _process.BeginErrorReadLine();
+        }
+
+        void Collect(string line)
+        {
+            lock (_screens)
+            {
+                if (line == null)
+                    return;
+                _output.WriteLine(line);
+                if (line == "-- screen --")
+                {
+                    _current = "";
+                    _screens.Add(_current);
+                }
+                else if (_current != null)
+                {
+                    _current += line + "\n";
+                    _screens[_screens.Count - 1] = _current;
+                }
+            }
+        }
+
+        public string Output { get { lock (_screens) return _output.ToString(); } }
+
+        public bool HasExited { get { return _process.HasExited; } }
+
+        /// <summary>
+        /// Waits until a printed screen holds every one of the texts; returns that screen.
+        /// </summary>
+        public string WaitFor(params string[] texts)
+        {
+            DateTime end = DateTime.Now.AddSeconds(60);
+            while (DateTime.Now < end)
+            {
+                lock (_screens)
+                {
+                    foreach (string screen in _screens)
+                        if (Array.TrueForAll(texts, t => screen.Contains(t)))
+                        {
+                            _screens.Clear();
+                            return screen;
+                        }
+                }
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("no screen with: " + string.Join(", ", texts) + "\n" + Output);
+        }
+
+        /// <summary>
+        /// Types the keys one at a time, far enough apart to read as separate presses.
+        /// </summary>
+        public void Type(params string[] keys)
+        {
+            foreach (string key in keys)
+            {
+                _process.StandardInput.Write(key);
+                _process.StandardInput.Flush();
+                Thread.Sleep(400);
+            }
+        }
+
+        public const string Enter = "\n", Escape = "\u001b", Up = "\u001b[A", Down = "\u001b[B", Right = "\u001b[C", Left = "\u001b[D";
+
+        public bool WaitForExit(int milliseconds)
+        {
+            return _process.WaitForExit(milliseconds);
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                _process.Kill(true);
+            _process.Dispose();
+        }
+    }
+}

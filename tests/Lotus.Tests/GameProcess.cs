@@ -17,7 +17,8 @@ namespace TelnoVel.Lotus.Tests
         readonly StringWriter _output = new StringWriter();
         string _current;
 
-        public GameProcess(string storage, string gamertag = "Tester", params string[] arguments)
+        /// <param name="trialOff">run through TrialOffLauncher, as a purchased copy</param>
+        public GameProcess(string storage, bool trialOff = false, string gamertag = "Tester")
         {
             string folder = AppContext.BaseDirectory;
             var info = new ProcessStartInfo("dotnet")
@@ -28,9 +29,7 @@ namespace TelnoVel.Lotus.Tests
                 UseShellExecute = false,
                 WorkingDirectory = folder,
             };
-            info.ArgumentList.Add(Path.Combine(folder, "Lotus.dll"));
-            foreach (string argument in arguments)
-                info.ArgumentList.Add(argument);
+            info.ArgumentList.Add(Path.Combine(folder, trialOff ? "Lotus.Tests.dll" : "Lotus.dll"));
             info.Environment["LOTUS_STORAGE"] = storage;
             info.Environment["LOTUS_GAMERTAG"] = gamertag;
             _process = Process.Start(info);

@@ -36,6 +36,7 @@ namespace Microsoft.Xna.Framework
             if (GraphicsManager == null)
                 throw new InvalidOperationException("No graphics device service: create a GraphicsDeviceManager for the game.");
             GraphicsManager.CreateDevice();
+            ScreenText.Start();
             Initialize();
 
             Stopwatch clock = Stopwatch.StartNew();

@@ -11,7 +11,7 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         // a top-level declaration: modifiers, type, name, optional [length]
         static readonly Regex Declaration = new Regex(@"^((?:\w+\s+)*?)(\w+)\s+(\w+)\s*(?:\[\s*(\d+)\s*\])?\s*(?:[:=]|$)", RegexOptions.Singleline);
-        static readonly HashSet<string> NotParameters = new HashSet<string> { "static", "typedef", "struct", "technique", "technique10", "return" };
+        static readonly HashSet<string> NotParameters = new HashSet<string> { "static", "typedef", "struct" };
 
         readonly EffectTechniqueCollection _techniques = new EffectTechniqueCollection(new EffectTechnique());
 
@@ -120,15 +120,50 @@ namespace Microsoft.Xna.Framework.Graphics
         // the value last set (arrays are copied, as a set uploads them)
         internal object Value { get; private set; }
 
-        public void SetValue(float value) { Value = value; }
-        public void SetValue(int value) { Value = value; }
-        public void SetValue(Vector2 value) { Value = value; }
-        public void SetValue(Vector3 value) { Value = value; }
-        public void SetValue(Vector4 value) { Value = value; }
-        public void SetValue(Matrix value) { Value = value; }
-        public void SetValue(Texture value) { Value = value; }
-        public void SetValue(float[] value) { Value = value.Clone(); }
-        public void SetValue(Vector2[] value) { Value = value.Clone(); }
+        public void SetValue(float value)
+        {
+            Value = value;
+        }
+
+        public void SetValue(int value)
+        {
+            Value = value;
+        }
+
+        public void SetValue(Vector2 value)
+        {
+            Value = value;
+        }
+
+        public void SetValue(Vector3 value)
+        {
+            Value = value;
+        }
+
+        public void SetValue(Vector4 value)
+        {
+            Value = value;
+        }
+
+        public void SetValue(Matrix value)
+        {
+            Value = value;
+        }
+
+        public void SetValue(Texture value)
+        {
+            Value = value;
+        }
+
+        public void SetValue(float[] value)
+        {
+            Value = value.Clone();
+        }
+
+        public void SetValue(Vector2[] value)
+        {
+            Value = value.Clone();
+        }
     }
 
     public sealed class EffectParameterCollection

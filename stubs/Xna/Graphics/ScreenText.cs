@@ -65,6 +65,17 @@ namespace Microsoft.Xna.Framework.Graphics
         static List<string> _pending;
         static TimeSpan? _lastPrint;
 
+        // a game starts on a screen with nothing printed yet
+        internal static void Start()
+        {
+            lock (_sync)
+            {
+                _printed = new List<string>();
+                _pending = null;
+                _lastPrint = null;
+            }
+        }
+
         internal static void EndFrame(SurfaceText backBuffer)
         {
             // a stable sort: strings at the same place stay in the order drawn

@@ -71,7 +71,7 @@ namespace Microsoft.Xna.Framework.Net
         int?[] _sentProperties;
         LocalNetworkGamer _local;
         NetworkGamer _host;
-        GamerCollection<NetworkGamer> _allGamers = new GamerCollection<NetworkGamer>(new List<NetworkGamer>());
+        volatile GamerCollection<NetworkGamer> _allGamers = new GamerCollection<NetworkGamer>(new List<NetworkGamer>());
         GamerCollection<LocalNetworkGamer> _localGamers;
         TcpListener _listener;
         int _maxGamers;
@@ -403,6 +403,8 @@ namespace Microsoft.Xna.Framework.Net
                         case Kind.Join:
                             lock (_lock)
                             {
+                                if (_disposed)
+                                    return;
                                 _conns.Add(c);
                                 _inbox.Enqueue(new Item(Kind.Join) { Conn = c, Gamertag = r.ReadString() });
                             }

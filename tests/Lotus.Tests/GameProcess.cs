@@ -68,13 +68,21 @@ namespace TelnoVel.Lotus.Tests
         /// </summary>
         public string WaitFor(params string[] texts)
         {
+            return WaitUntil(screen => Array.TrueForAll(texts, t => screen.Contains(t)), string.Join(", ", texts));
+        }
+
+        /// <summary>
+        /// Waits until a screen printed since the last wait passes the test; returns that screen.
+        /// </summary>
+        public string WaitUntil(Func<string, bool> test, string what)
+        {
             DateTime end = DateTime.Now.AddSeconds(60);
             while (DateTime.Now < end)
             {
                 lock (_screens)
                 {
                     foreach (string screen in _screens)
-                        if (Array.TrueForAll(texts, t => screen.Contains(t)))
+                        if (test(screen))
                         {
                             _screens.Clear();
                             return screen;
@@ -82,7 +90,18 @@ namespace TelnoVel.Lotus.Tests
                 }
                 Thread.Sleep(50);
             }
-            throw new TimeoutException("no screen with: " + string.Join(", ", texts) + "\n" + Output);
+            throw new TimeoutException("no screen with: " + what + "\n" + Output);
+        }
+
+        static readonly StringTable _strings = new StringTable(Path.Combine(AppContext.BaseDirectory, "StringTable_en-us.xml"));
+
+        /// <summary>
+        /// The first words of a string of the game's string table: long texts wrap on screen.
+        /// </summary>
+        public static string Text(string key)
+        {
+            string[] words = _strings.Get(key).Split(' ');
+            return string.Join(" ", words, 0, Math.Min(3, words.Length));
         }
 
         /// <summary>

@@ -13,7 +13,8 @@ namespace Microsoft.Xna.Framework.Input
     // Keys come from Console.In as it is at each GetState (so Console.SetIn switches the source): the console's own
     // terminal is read raw, without echo; any other reader (a pipe, or one given to Console.SetIn) character by
     // character: letters (a capital adds Shift), digits, '\r' or '\n' (Enter), '\b' or DEL (Backspace), space, tab,
-    // ESC (Escape) and ESC [ A/B/C/D (the arrow keys). Keys still arriving from an earlier source are ignored.
+    // ESC (Escape), ESC [ A/B/C/D (the arrow keys) and ESC before another key (Alt with that key). Keys still arriving
+    // from an earlier source are ignored.
     public static class Keyboard
     {
         private const int HoldMilliseconds = 150;
@@ -88,6 +89,10 @@ namespace Microsoft.Xna.Framework.Input
             while (true)
             {
                 ConsoleKeyInfo info = Console.ReadKey(true);
+                if ((info.Modifiers & ConsoleModifiers.Alt) != 0)
+                {
+                    Press(source, Keys.LeftAlt);
+                }
                 switch (info.Key)
                 {
                     case ConsoleKey.UpArrow: Press(source, Keys.Up); break;
@@ -127,6 +132,12 @@ namespace Microsoft.Xna.Framework.Input
                     continue;
                 }
                 next = Next(chars, EscapeWaitMilliseconds);
+                if (next >= 0 && next != 27 && next != '[')
+                {
+                    // ESC just before another key is that key with Alt, as terminals send Alt+key
+                    Press(source, Keys.LeftAlt);
+                    continue;
+                }
                 if (next != '[')
                 {
                     Press(source, Keys.Escape);

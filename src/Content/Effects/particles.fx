@@ -1,8 +1,6 @@
 // Placeholder effect: only the parameters the game sets.
-float4x4 World;
 float4x4 View;
 float4x4 Projection;
-float2 ViewportScale;
 float ViewportHeight;
 float CurrentTime;
 float Duration;

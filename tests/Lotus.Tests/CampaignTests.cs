@@ -1,4 +1,3 @@
-using System.IO;
 using TelnoVel.Lotus.Zone;
 using Xunit;
 using static TelnoVel.Lotus.Tests.GameProcess;
@@ -10,11 +9,8 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void PlaysAMissionFromTheMainMenuWithPauseAndMap()
         {
-            using (var game = new GameProcess(Directory.CreateTempSubdirectory().FullName))
+            using (var game = StartToMainMenu())
             {
-                game.WaitFor(Text("PressAtoStart"));
-                game.Type(Enter);
-                game.WaitFor(Text("HeaderMainMenu"));
                 game.Type(Enter);
                 game.WaitFor(Text("HeaderSettings"));
                 game.Type(Enter);

@@ -105,16 +105,29 @@ namespace TelnoVel.Lotus.Tests
         }
 
         /// <summary>
-        /// Types the keys one at a time, far enough apart to read as separate presses.
+        /// Types the keys one at a time, far enough apart to read as separate presses, and late
+        /// enough for a screen that has just come up to have finished its fade and take input.
         /// </summary>
         public void Type(params string[] keys)
         {
             foreach (string key in keys)
             {
+                Thread.Sleep(700);
                 _process.StandardInput.Write(key);
                 _process.StandardInput.Flush();
-                Thread.Sleep(400);
             }
+        }
+
+        /// <summary>
+        /// Starts the game with a storage folder of its own and goes from the title to the main menu.
+        /// </summary>
+        public static GameProcess StartToMainMenu(string storage = null, bool trialOff = false)
+        {
+            var game = new GameProcess(storage ?? Directory.CreateTempSubdirectory().FullName, trialOff);
+            game.WaitFor(Text("PressAtoStart"));
+            game.Type(Enter);
+            game.WaitFor(Text("HeaderMainMenu"), Text("MenuItemHelpOptions"));
+            return game;
         }
 
         public const string Enter = "\n", Escape = "\u001b", Up = "\u001b[A", Down = "\u001b[B", Right = "\u001b[C", Left = "\u001b[D";

@@ -43,15 +43,6 @@ namespace TelnoVel.Lotus.Tests
             return string.Join("\n", Get("LabelVibrate"), Get(vibrate), Get("LabelVoice"), Get(voice), Get("LabelMusic"), Get(music)) + "\n";
         }
 
-        static GameProcess StartToMainMenu(string storage, bool trialOff)
-        {
-            var game = new GameProcess(storage, trialOff);
-            game.WaitFor(Text("PressAtoStart"));
-            game.Type(Enter);
-            game.WaitFor(Get("HeaderMainMenu"), Get("MenuItemHelpOptions"));
-            return game;
-        }
-
         static GameProcess StartToHelpAndOptions(string storage, bool trialOff)
         {
             var game = StartToMainMenu(storage, trialOff);
@@ -132,7 +123,7 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void TrialItemsAndMissionsOpenThePurchaseScreenWhichStaysInTrial()
         {
-            using (var game = StartToMainMenu(Directory.CreateTempSubdirectory().FullName, false))
+            using (var game = StartToMainMenu())
             {
                 game.Type(Down, Enter);
                 game.WaitFor(Text("SellText"), Get("ButtonUnlockFullGame") + "\n" + Get("ButtonBack"));
@@ -155,7 +146,7 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void ExitGameLeavesThroughThePurchaseScreenInTrial()
         {
-            using (var game = StartToMainMenu(Directory.CreateTempSubdirectory().FullName, false))
+            using (var game = StartToMainMenu())
             {
                 game.Type(Down, Down, Down, Down, Down, Down, Enter);
                 game.WaitFor(Text("SellText"), Get("ButtonExitGame") + "\n" + Get("ButtonBack") + "\n" + Get("ButtonUnlockFullGame"));

@@ -1,5 +1,4 @@
 using System.Collections;
-using System.IO;
 using System.Reflection;
 using TelnoVel.Lotus.Zone;
 using Xunit;
@@ -12,11 +11,8 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void StartsTheFirstSkirmishFromTheMainMenu()
         {
-            using (var game = new GameProcess(Directory.CreateTempSubdirectory().FullName))
+            using (var game = StartToMainMenu())
             {
-                game.WaitFor(Text("PressAtoStart"));
-                game.Type(Enter);
-                game.WaitFor(Text("HeaderMainMenu"));
                 game.Type(Down, Down, Enter);
                 game.WaitFor(Text("HeaderSettings"));
                 game.Type(Enter);

@@ -79,7 +79,7 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void FailsWhenTheCarrierOrThePlayersShipIsLost()
         {
-            ZoneServer server = _game.StartScenario(GameType.SinglePlayerCampaign, 4);
+            ZoneServer server = _game.StartScenario(GameType.SinglePlayerCampaign, 1);
             Field<Entity>(Mission(server), "_playerCarrier").Terminate = true;
             Assert.Equal("Mission_FailedCarrierLost", GameFixture.Run(server, 1).scenarioResultText);
 

@@ -17,10 +17,13 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void EveryScenarioStartsOnTheShippedData()
         {
-            for (int scenario = 0; scenario <= 10; scenario++)
-                Assert.NotEmpty(_game.StartScenario(GameType.SinglePlayerCampaign, scenario).Entities);
-            for (int scenario = 0; scenario <= 2; scenario++)
-                Assert.NotEmpty(_game.StartScenario(GameType.SinglePlayerSkirmish, scenario).Entities);
+            using (_game.Purchased())
+            {
+                for (int scenario = 0; scenario <= 10; scenario++)
+                    Assert.NotEmpty(_game.StartScenario(GameType.SinglePlayerCampaign, scenario).Entities);
+                for (int scenario = 0; scenario <= 2; scenario++)
+                    Assert.NotEmpty(_game.StartScenario(GameType.SinglePlayerSkirmish, scenario).Entities);
+            }
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Threading;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using TelnoVel.Lotus.Zone;
 using Xunit;
 
@@ -38,6 +39,8 @@ namespace TelnoVel.Lotus.Tests
         {
             Info.gameType = type;
             Info.GameScenario = scenario;
+            // the scenario list's trial check holds here too
+            Assert.False(Guide.IsTrialMode && scenario > Info.GameTrialMaxScenario, "withheld from the trial");
             ZoneServer server = new ZoneServer();
             server.ScenarioStart();
             foreach (ZoneState state in new[] { ZoneState.Idle, ZoneState.PreGame_Story, ZoneState.PreGame_Briefing, ZoneState.PreGame_Objectives })
@@ -58,6 +61,23 @@ namespace TelnoVel.Lotus.Tests
                 server.Update(new GameTime(total, step, total, step));
             }
             return server.Players[0].Stats;
+        }
+
+        /// <summary>
+        /// Plays as a purchased copy until disposed: trial mode is switched off by this test code.
+        /// </summary>
+        public IDisposable Purchased()
+        {
+            TrialOffLauncher.SetTrialMode(false);
+            return new TrialAgain();
+        }
+
+        sealed class TrialAgain : IDisposable
+        {
+            public void Dispose()
+            {
+                TrialOffLauncher.SetTrialMode(true);
+            }
         }
 
         public void Dispose()

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.Reflection;
 using System.Threading;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Media;
 using Xunit;
 using static TelnoVel.Lotus.Tests.GameProcess;
@@ -248,7 +246,7 @@ namespace TelnoVel.Lotus.Tests
                 // bought while the purchase screen is up: it closes, and the storage prompt (X) reads the save
                 Type(Down, Enter);
                 WaitForScreen(GameProcess.Text("SellText"));
-                TrialOffLauncher.SwitchTrialOff();
+                TrialOffLauncher.SetTrialMode(false);
                 WaitForScreen(strings.Get("ButtonSelectStorageDevice"));
                 Type("x");
                 WaitUntil(() => GameMain.Instance.Storage.IsStorageLoaded, "save loaded");
@@ -259,7 +257,7 @@ namespace TelnoVel.Lotus.Tests
             {
                 // the game stays up for the other tests of the collection: as it was, bar the storage device
                 GameMain.Instance.Info.music = GameMain.Instance.Info.voice = GameMain.Instance.Info.vibrate = true;
-                typeof(Guide).GetField("_isTrialMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+                TrialOffLauncher.SetTrialMode(true);
                 Console.SetIn(oldIn);
                 Console.SetOut(oldOut);
                 Environment.SetEnvironmentVariable("LOTUS_STORAGE", oldStorage);

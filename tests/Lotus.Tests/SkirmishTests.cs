@@ -81,7 +81,9 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void CaptureTheFlagIsWonWithTheThirdCapture()
         {
-            ZoneServer server = _game.StartScenario(GameType.SinglePlayerSkirmish, 1);
+            ZoneServer server;
+            using (_game.Purchased())
+                server = _game.StartScenario(GameType.SinglePlayerSkirmish, 1);
             Set(Team(server, 1), "_points", 2);
             Assert.Equal(ZonePlayerStats.ScenarioResult.Incomplete, GameFixture.Run(server, 0.1).scenarioResult);
             Set(Team(server, 1), "_points", 3);
@@ -93,7 +95,9 @@ namespace TelnoVel.Lotus.Tests
         [Fact]
         public void FreeForAllIsWonByTheLastTeamWithShips()
         {
-            ZoneServer server = _game.StartScenario(GameType.SinglePlayerSkirmish, 2);
+            ZoneServer server;
+            using (_game.Purchased())
+                server = _game.StartScenario(GameType.SinglePlayerSkirmish, 2);
             int teams = ((IList)Get(server.Scenario, "_teams")).Count;
             for (int team = 1; team < teams; team++)
                 DestroyShips(server, team);

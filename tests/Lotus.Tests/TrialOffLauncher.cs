@@ -9,14 +9,14 @@ namespace TelnoVel.Lotus.Tests
     /// </summary>
     public static class TrialOffLauncher
     {
-        public static void SwitchTrialOff()
+        public static void SetTrialMode(bool trial)
         {
-            typeof(Guide).GetField("_isTrialMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            typeof(Guide).GetField("_isTrialMode", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, trial);
         }
 
         public static void Main(string[] args)
         {
-            SwitchTrialOff();
+            SetTrialMode(false);
             typeof(GameMain).Assembly.EntryPoint.Invoke(null, new object[] { args });
         }
     }

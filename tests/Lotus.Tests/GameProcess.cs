@@ -85,6 +85,7 @@ namespace TelnoVel.Lotus.Tests
                         if (test(screen))
                         {
                             _screens.Clear();
+                            _current = null;
                             return screen;
                         }
                 }
@@ -121,9 +122,9 @@ namespace TelnoVel.Lotus.Tests
         /// <summary>
         /// Starts the game with a storage folder of its own and goes from the title to the main menu.
         /// </summary>
-        public static GameProcess StartToMainMenu(string storage = null, bool trialOff = false)
+        public static GameProcess StartToMainMenu(string storage = null, bool trialOff = false, string gamertag = "Tester")
         {
-            var game = new GameProcess(storage ?? Directory.CreateTempSubdirectory().FullName, trialOff);
+            var game = new GameProcess(storage ?? Directory.CreateTempSubdirectory().FullName, trialOff, gamertag);
             game.WaitFor(Text("PressAtoStart"));
             game.Type(Enter);
             game.WaitFor(Text("HeaderMainMenu"), Text("MenuItemHelpOptions"));

@@ -7,7 +7,6 @@ namespace Microsoft.Xna.Framework.Audio
     public enum SoundState
     {
         Playing,
-        Paused,
         Stopped
     }
 
@@ -70,21 +69,8 @@ namespace Microsoft.Xna.Framework.Audio
             lock (_sync)
             {
                 if (State == SoundState.Stopped)
-                    _played.Reset();
-                _played.Start();
+                    _played.Restart();
                 _state = SoundState.Playing;
-            }
-        }
-
-        public void Pause()
-        {
-            lock (_sync)
-            {
-                if (State == SoundState.Playing)
-                {
-                    _played.Stop();
-                    _state = SoundState.Paused;
-                }
             }
         }
 

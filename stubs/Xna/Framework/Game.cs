@@ -59,7 +59,6 @@ namespace Microsoft.Xna.Framework
                         TimeSpan real = clock.Elapsed;
                         totalGame += Step;
                         time = new GameTime(real, real - lastReal, totalGame, Step);
-                        time.IsRunningSlowly = now - due > Step;
                         lastReal = real;
                         due += Step;
                         Update(time);

@@ -18,6 +18,5 @@ namespace Microsoft.Xna.Framework
         public TimeSpan TotalGameTime { get; private set; }
         public TimeSpan ElapsedGameTime { get; private set; }
         // true when the loop is more than a step behind real time
-        public bool IsRunningSlowly { get; internal set; }
     }
 }

@@ -21,12 +21,6 @@ namespace Microsoft.Xna.Framework.Net
         InOrder = 2,
     }
 
-    public enum NetworkSessionEndReason
-    {
-        HostEndedSession,
-        Disconnected,
-    }
-
     public class NetworkException : Exception
     {
         public NetworkException(string message) : base(message)
@@ -75,12 +69,6 @@ namespace Microsoft.Xna.Framework.Net
 
     public class NetworkSessionEndedEventArgs : EventArgs
     {
-        internal NetworkSessionEndedEventArgs(NetworkSessionEndReason endReason)
-        {
-            EndReason = endReason;
-        }
-
-        public NetworkSessionEndReason EndReason { get; }
     }
 
     // Never raised: nobody is on LIVE to send an invite.

@@ -44,7 +44,6 @@ namespace Microsoft.Xna.Framework.Net
             public NetworkGamer Gamer;
             public Connection Conn;
             public string Gamertag;
-            public NetworkSessionEndReason Reason;
         }
 
         sealed class Connection
@@ -452,7 +451,6 @@ namespace Microsoft.Xna.Framework.Net
         // Client side: whole batches go to the inbox; the end of the connection ends the session.
         void ClientReadLoop(Connection c)
         {
-            NetworkSessionEndReason reason = NetworkSessionEndReason.Disconnected;
             List<Item> batch = new List<Item>();
             try
             {
@@ -462,10 +460,7 @@ namespace Microsoft.Xna.Framework.Net
                     BinaryReader r = Body(frame);
                     Kind kind = (Kind)frame[0];
                     if (kind == Kind.Ended)
-                    {
-                        reason = NetworkSessionEndReason.HostEndedSession;
                         break;
-                    }
                     if (kind == Kind.BatchEnd)
                     {
                         lock (_lock)
@@ -512,7 +507,7 @@ namespace Microsoft.Xna.Framework.Net
             lock (_lock)
             {
                 if (!_disposed)
-                    _inbox.Enqueue(new Item(Kind.Ended) { Reason = reason });
+                    _inbox.Enqueue(new Item(Kind.Ended));
             }
             _firstBatch.Set();
             c.Client.Close();
@@ -607,7 +602,7 @@ namespace Microsoft.Xna.Framework.Net
                         GameEnded?.Invoke(this, new GameEndedEventArgs());
                     break;
                 case Kind.Ended:
-                    SessionEnded?.Invoke(this, new NetworkSessionEndedEventArgs(item.Reason));
+                    SessionEnded?.Invoke(this, new NetworkSessionEndedEventArgs());
                     break;
             }
         }

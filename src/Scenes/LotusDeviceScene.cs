@@ -13,7 +13,6 @@ using Microsoft.Xna.Framework.Graphics;
 using TelnoVel.Lotus.BloomPostprocess;
 using TelnoVel.Lotus.Gui;
 using TelnoVel.Lotus.Zone;
-using Microsoft.Xna.Framework.Content;
 namespace TelnoVel.Lotus.Scenes
 {
     #region LotusDeviceScene

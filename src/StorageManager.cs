@@ -171,17 +171,18 @@ namespace TelnoVel.Lotus
                                 // Open the file.
                                 XmlDocument xmlDocument = new XmlDocument();
 
-                                // process...
+                                // process... a Save called from here on marks the newer data dirty again
+                                _dirty = false;
                                 GameMain.Instance.Info.Save(xmlDocument);
 
                                 // write it
                                 xmlDocument.Save(filePath);
-                                _dirty = false;
                             }
                         }
                         catch
                         {
                             // well, this could fail...
+                            _dirty = true;
                         }
                     }
                 }

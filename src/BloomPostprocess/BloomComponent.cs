@@ -91,7 +91,7 @@ namespace TelnoVel.Lotus.BloomPostprocess
             // the half-size _intermediate1 (2400x900 into 1200x450 for the lotus device).
             _bloomExtractEffect.Parameters["BloomThreshold"].SetValue(_settings.BloomThreshold);
             device.SetRenderTarget(0, _intermediate1);
-            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             _bloomExtractEffect.Begin();
             _bloomExtractEffect.CurrentTechnique.Passes[0].Begin();
 
@@ -119,7 +119,7 @@ namespace TelnoVel.Lotus.BloomPostprocess
             SetBlurEffectParameters(1.0f / (float)_intermediate1.Width, 0);
 
             device.SetRenderTarget(0, _intermediate2);
-            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             _gaussianBlurEffect.Begin();
             _gaussianBlurEffect.CurrentTechnique.Passes[0].Begin();
 
@@ -139,7 +139,7 @@ namespace TelnoVel.Lotus.BloomPostprocess
             SetBlurEffectParameters(0, 1.0f / (float)_intermediate1.Height);
 
             device.SetRenderTarget(0, _intermediate1);
-            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
             _gaussianBlurEffect.Begin();
             _gaussianBlurEffect.CurrentTechnique.Passes[0].Begin();
 
@@ -170,7 +170,7 @@ namespace TelnoVel.Lotus.BloomPostprocess
 
             device.Textures[1] = original;
 
-            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None, Matrix.Identity);
+            sprites.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None, Matrix.Identity);
             _bloomCombineEffect.Begin();
             _bloomCombineEffect.CurrentTechnique.Passes[0].Begin();
 

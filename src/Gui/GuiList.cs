@@ -154,7 +154,7 @@ namespace TelnoVel.Lotus.Gui
         {
             for (int i = 0; i < _children.Count; ++i)
             {
-                if (GetListItem(i).Tag.Equals(tag))
+                if (Equals(GetListItem(i).Tag, tag))
                 {
                     Selected = i;
                     return;

@@ -263,7 +263,10 @@ namespace TelnoVel.Lotus.Gui
         {
             _focus = null;
             foreach (GuiObject child in _children)
+            {
+                child.ReleaseMouseCapture();
                 child._parent = null;
+            }
             _children.Clear();            
         }
 
@@ -273,6 +276,7 @@ namespace TelnoVel.Lotus.Gui
             {
                 if (_focus == child)
                     _focus = null;
+                child.ReleaseMouseCapture();
                 child._parent = null;
                 _children.Remove(child);
             }
@@ -436,7 +440,7 @@ namespace TelnoVel.Lotus.Gui
 
         public void ProcessMouseDown(MouseButton btn, Point pos, ref bool handled)
         {
-            if (_mouseCapture != null)
+            if (_mouseCapture != null && _mouseCapture != this)
             {
                 _mouseCapture.ProcessMouseDown(btn, pos, ref handled);
                 return;
@@ -463,7 +467,7 @@ namespace TelnoVel.Lotus.Gui
 
         public void ProcessMouseUp(MouseButton btn, Point pos, ref bool handled)
         {
-            if (_mouseCapture != null)
+            if (_mouseCapture != null && _mouseCapture != this)
             {
                 _mouseCapture.ProcessMouseUp(btn, pos, ref handled);
                 return;
@@ -490,7 +494,7 @@ namespace TelnoVel.Lotus.Gui
 
         public void ProcessMouseMove(Point pos, int dx, int dy, ref bool handled)
         {
-            if (_mouseCapture != null)
+            if (_mouseCapture != null && _mouseCapture != this)
             {
                 _mouseCapture.ProcessMouseMove(pos, dx, dy, ref handled);
                 return;
@@ -686,8 +690,10 @@ namespace TelnoVel.Lotus.Gui
 
                 for (int n = _children.Count - 1; n >= 0; n--)
                     _children[n].Draw(gameTime, matWorld1, opacity1, clipRect1);
-                    
-                OnPostDraw(gameTime, matWorld, opacity);
+
+                GameMain.Instance.GraphicsDevice.ScissorRectangle = clipRect1;
+                GameMain.Instance.GraphicsDevice.RenderState.ScissorTestEnable = _clip;
+                OnPostDraw(gameTime, matWorld1, opacity1);
                 
                 GameMain.Instance.GraphicsDevice.RenderState.ScissorTestEnable = false;
             }

@@ -160,6 +160,8 @@ namespace TelnoVel.Lotus.Network
                 _session.Dispose();
                 _session = null;
             }
+            if (_availableSessions != null)
+                _availableSessions.Dispose();
         }
 
         //	Hook NetworkSession events.
@@ -409,6 +411,8 @@ namespace TelnoVel.Lotus.Network
                     IAsyncResult result = _asyncResult;
                     _asyncResult = null;
                     _asyncOp = AsyncOp.None;
+                    if (_availableSessions != null)
+                        _availableSessions.Dispose();
                     _availableSessions = NetworkSession.EndFind(result);
                     _state = NetworkState.Idle;
                 }
@@ -510,9 +514,18 @@ namespace TelnoVel.Lotus.Network
                             int recvbytes = localGamer.ReceiveData(_recvBuf, out sender);
                             MemoryStream mem = new MemoryStream(_recvBuf, 0, recvbytes);
                             NetworkPacketReader rp = new NetworkPacketReader(mem);
-                            NetworkPacket packet = rp.ReadPacket();
-                            if (mem.Position != recvbytes)
-                                throw new Exception();
+                            NetworkPacket packet;
+                            try
+                            {
+                                packet = rp.ReadPacket();
+                                if (mem.Position != recvbytes)
+                                    throw new Exception();
+                            }
+                            catch (Exception)
+                            {
+                                //	A malformed packet is dropped, not let out of Update.
+                                continue;
+                            }
                             RecievePacket(sender, packet);
                             _recvCount++;
                         }

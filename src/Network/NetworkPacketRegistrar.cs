@@ -26,7 +26,7 @@ namespace TelnoVel.Lotus.Network
         public static void Register(int classID, Type type)
         {
             // id must be positive to use 7bit encoding packed int format
-            if (classID < 0)
+            if (classID <= 0)
             {
                 throw new ArgumentException();
             }

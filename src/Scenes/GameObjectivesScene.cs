@@ -303,7 +303,7 @@ namespace TelnoVel.Lotus.Scenes
                 DrawGrid(spriteBatch, mapRect, mapZone, mapGridSpacing, GameColors.MapGridBackground, GameColors.MapGridLines);
                 spriteBatch.End();
 
-                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+                spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
                 _edgeEffect.Parameters["ScreenResolution"].SetValue(new Vector2(900.0f, 900.0f));
                 _edgeEffect.Begin();

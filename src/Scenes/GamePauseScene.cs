@@ -108,6 +108,7 @@ namespace TelnoVel.Lotus.Scenes
 				else if (GameMain.Instance.Network.State != NetworkState.GamePlay)
 				{
 					ExitGame();
+					return;
 				}
 			}
 

@@ -169,13 +169,14 @@ namespace TelnoVel.Lotus.Scenes
 
         /// <summary>
         /// Releases a scene still left over from an unfinished transition before _prevScene is
-        /// overwritten.
+        /// overwritten, unless it is still on the stack.
         /// </summary>
         private void DisposePrevScene()
         {
             if (_prevScene != null)
             {
-                _prevScene.Dispose();
+                if (!_scenes.Contains(_prevScene))
+                    _prevScene.Dispose();
                 _prevScene = null;
             }
         }
@@ -226,6 +227,7 @@ namespace TelnoVel.Lotus.Scenes
 
             if (_scenes.Count > 0)
             {
+                DisposePrevScene();
                 _prevScene = replace ? _scenes.Pop() : _scenes.Peek();
                 _prevScene.Deactivate(Scene.NavigateDir.Forward);
 

@@ -35,7 +35,7 @@ namespace TelnoVel.Lotus.Zone
                 float minDistance = 0f;
 		        foreach (Entity target in _server.Entities)
 		        {
-                    if (target.Team >= 0 && target.Team != _entity.Team)
+                    if (IsValidTarget(target) && target.Team >= 0 && target.Team != _entity.Team)
                     {
                         float totalEffectiveness = CalculateTotalWeaponEffectiveness(_entity, target);
                         if (totalEffectiveness > 0f) 

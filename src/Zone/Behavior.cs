@@ -168,9 +168,9 @@ namespace TelnoVel.Lotus.Zone
 
             message = ChatterVariants(server, message);
             Entity leader = (e.Leader != null) ? e.Leader : e;
-            if ((e.Leader != null) && (e.Leader.Player != null))
+            if (leader.Player != null)
             {
-                server.SendLogMessageToPlayer(e.Leader.Player, message, param, _entity.Id);
+                server.SendLogMessageToPlayer(leader.Player, message, param, _entity.Id);
             }
             foreach (var entity in server.Entities)
             {

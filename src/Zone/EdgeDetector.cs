@@ -65,7 +65,7 @@ public class EdgeDetector
 		device.Clear(Color.TransparentBlack);
 		
 		SpriteBatch spriteBatch = GameMain.Instance.SpriteBatch;
-		spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
+		spriteBatch.Begin(SpriteBlendMode.None, SpriteSortMode.Immediate, SaveStateMode.None);
 		
 		edgeTextureEffect.Parameters["ScreenResolution"].SetValue(new Vector2(width, height));
 		edgeTextureEffect.Begin();

@@ -393,6 +393,7 @@ namespace TelnoVel.Lotus.Zone
 			{
 				_position = Vector3.Transform(_parentRelativePos, _parent.TransformNoRotate);
 				_angularPos = _parent.AngularPos;
+				_transformsDirty = true;
 			}
 		}
 
@@ -594,7 +595,7 @@ namespace TelnoVel.Lotus.Zone
 		public void LevelEnergyDistribution(float adjust)
 		{
 			float diff = Math.Abs(0.33333334f - _energyDistribution.X) + Math.Abs(0.33333334f - _energyDistribution.Y) + Math.Abs(0.33333334f - _energyDistribution.Z);
-			float mul = 2.0f * adjust / diff;
+			float mul = Math.Min(1.0f, 2.0f * adjust / diff);
 			_energyDistribution.X += (0.33333334f - _energyDistribution.X) * mul;
 			_energyDistribution.Y += (0.33333334f - _energyDistribution.Y) * mul;
 			_energyDistribution.Z += (0.33333334f - _energyDistribution.Z) * mul;

@@ -107,7 +107,7 @@ namespace TelnoVel.Lotus.Zone
 
         public EntityBounds Clone()
         {
-            return new EntityBounds() { _boundsType = _boundsType, _boundsPoints = _boundsPoints, _linesDirty = true };
+            return new EntityBounds() { _boundsType = _boundsType, _boundsPoints = new List<Vector3>(_boundsPoints), _linesDirty = true };
         }
 
         #endregion
@@ -143,6 +143,7 @@ namespace TelnoVel.Lotus.Zone
                     _lines.Add(l);
                     _transLines.Add(l);
                 }
+                _trans = Matrix.Identity;
                 _linesDirty = false;
             }
         }

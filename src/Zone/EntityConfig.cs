@@ -165,10 +165,10 @@ namespace TelnoVel.Lotus.Zone
                 {
                     Vector3 p = GetVector3(shield, "Position");
                     Vector3 s = GetVector3(shield, "Scale");
-                    verts.Add(new Vector3(p.X - s.X, 0.0f, 0.0f));
-                    verts.Add(new Vector3(p.X + s.X, 0.0f, 0.0f));
-                    verts.Add(new Vector3(0.0f, 0.0f, p.Z - s.Z));
-                    verts.Add(new Vector3(0.0f, 0.0f, p.Z + s.Z));
+                    verts.Add(new Vector3(p.X - s.X, 0.0f, p.Z));
+                    verts.Add(new Vector3(p.X + s.X, 0.0f, p.Z));
+                    verts.Add(new Vector3(p.X, 0.0f, p.Z - s.Z));
+                    verts.Add(new Vector3(p.X, 0.0f, p.Z + s.Z));
                 }
             }
             return BoundingSphere.CreateFromPoints(verts);
@@ -483,7 +483,7 @@ namespace TelnoVel.Lotus.Zone
                 float circ = MathHelper.TwoPi * (float)Math.Sqrt(0.5f * (s.X * s.X + s.Z * s.Z));
                 EntityBounds eb = new EntityBounds();
                 eb.BoundsType = EntityBounds.BoundsTypeEnum.Shields;
-                int seg = Math.Min(32, (int)circ / 6);
+                int seg = Math.Max(3, Math.Min(32, (int)circ / 6));
                 for (int i = 0; i < seg; i++)
                 {
                     Vector3 v = new Vector3(p.X + (float)Math.Cos(MathHelper.TwoPi * i / seg) * s.X, 0.0f, p.Z + (float)Math.Sin(MathHelper.TwoPi * i / seg) * s.Z);

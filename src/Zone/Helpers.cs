@@ -61,7 +61,7 @@ public static class Helpers
     {
         Vector3 n1 = Vector3.Normalize(v1);
         Vector3 n2 = Vector3.Normalize(v2);
-        return (float)Math.Acos(Vector3.Dot(n1, n2));
+        return (float)Math.Acos(MathHelper.Clamp(Vector3.Dot(n1, n2), -1.0f, 1.0f));
     }
 
     public static float DistanceXZ(Vector3 v1, Vector3 v2)

@@ -86,8 +86,8 @@ namespace TelnoVel.Lotus.Zone
                 _timeRemaining -= (float)gameTime.ElapsedGameTime.TotalSeconds;
                 if (_timeRemaining < 0)
                 {
-                    ObjectiveResult = _timerResult;
                     ResultText = _timerResultText;
+                    ObjectiveResult = _timerResult;
                 }
             }
         }

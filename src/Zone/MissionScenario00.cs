@@ -182,6 +182,7 @@ namespace TelnoVel.Lotus.Zone
                     _entity.Behaviors.Insert(0, new LineUpForLandingBehavior(_server, entity, entity.LandPoints[_server.Random.Next(entity.LandPoints.Count)], _entity));
                     SendChatterToWing(_server, _entity, "Chatter_OutOfAmmo", string.Empty);
                     _rearmInProgress = true;
+                    break;
                 }
             }
         }

@@ -162,6 +162,7 @@ namespace TelnoVel.Lotus.Zone
             trigger.Tag = new RespawnInfo(entity.Player, _teams[entity.Team], entity);
 
             AddTrigger(trigger);
+            _teams[entity.Team]._pendingRespawns++;
 
             _server.SendLogMessageToPlayer(entity.Player, "Mission_RearmAndLaunchMessage");
             _server.SendShowTimerToPlayer(entity.Player, "Mission_RearmAndLaunchTimer", 10f);
@@ -388,7 +389,7 @@ namespace TelnoVel.Lotus.Zone
                     UpdateRemainingShips();
                 }
 
-                if (EndScenarioTrigger_TeamShipsDestroyed() && team._ships.Count == 0)
+                if (EndScenarioTrigger_TeamShipsDestroyed() && team._ships.Count == 0 && team._pendingRespawns == 0)
                 {
                     foreach (ZonePlayer player in _server.Players)
                     {

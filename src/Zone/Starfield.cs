@@ -122,7 +122,7 @@ namespace TelnoVel.Lotus.Zone
 
 			SpriteBatch sprite = GameMain.Instance.SpriteBatch;
 
-			sprite.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None);
+			sprite.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Immediate, SaveStateMode.None);
 
 			_starfieldEffectPosition.SetValue(position);
 			_starfieldEffectAspectRatio.SetValue(gd.Viewport.AspectRatio);

@@ -26,7 +26,7 @@ namespace TelnoVel.Lotus.Zone
 
                 foreach (Entity entity in _server.Entities)
                 {
-                    if (entity.Team >= 0 && entity.Team != _entity.Team)
+                    if (IsValidTarget(entity) && entity.Team >= 0 && entity.Team != _entity.Team)
                     {
                         float effectiveness = CalculateTotalWeaponEffectiveness(_entity, entity);
                         if (effectiveness > 0)

@@ -445,7 +445,7 @@ namespace TelnoVel.Lotus.Zone
                 if (IsLocalPlayer(player))
                 {
                     _playerShip = entity;
-                    _playerTeam = entity.Team;
+                    if (entity != null) _playerTeam = entity.Team;
                 }
             }
         }
@@ -1073,11 +1073,11 @@ namespace TelnoVel.Lotus.Zone
             }
 
             // detect weapon trigger change
-            bool pullTriggerPrimary = _keyState.IsKeyDown(Keys.Space) || _gamepadState.IsButtonDown(Buttons.RightTrigger);
-            bool pullTriggerA = _keyState.IsKeyDown(Keys.A) || _gamepadState.IsButtonDown(Buttons.A);
-            bool pullTriggerB = _keyState.IsKeyDown(Keys.B) || _gamepadState.IsButtonDown(Buttons.B);
-            bool pullTriggerX = _keyState.IsKeyDown(Keys.X) || _gamepadState.IsButtonDown(Buttons.X);
-            bool pullTriggerY = _keyState.IsKeyDown(Keys.Y) || _gamepadState.IsButtonDown(Buttons.Y);
+            bool pullTriggerPrimary = keyState.IsKeyDown(Keys.Space) || gamepadState.IsButtonDown(Buttons.RightTrigger);
+            bool pullTriggerA = keyState.IsKeyDown(Keys.A) || gamepadState.IsButtonDown(Buttons.A);
+            bool pullTriggerB = keyState.IsKeyDown(Keys.B) || gamepadState.IsButtonDown(Buttons.B);
+            bool pullTriggerX = keyState.IsKeyDown(Keys.X) || gamepadState.IsButtonDown(Buttons.X);
+            bool pullTriggerY = keyState.IsKeyDown(Keys.Y) || gamepadState.IsButtonDown(Buttons.Y);
             if (pullTriggerPrimary != _playerShip.Trigger[0] || pullTriggerA != _playerShip.Trigger[1] || pullTriggerB != _playerShip.Trigger[2] || pullTriggerX != _playerShip.Trigger[3] || pullTriggerY != _playerShip.Trigger[4])
             {
                 _playerShip.Trigger[0] = pullTriggerPrimary;

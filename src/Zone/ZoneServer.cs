@@ -1018,8 +1018,8 @@ namespace TelnoVel.Lotus.Zone
                 {
                   foreach (EntityBounds bounds in e1.EntityBounds)
                   {
-                    if ((bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull && !e0.ShieldsRaised) ||
-                        (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Shields && e0.ShieldsRaised))
+                    if ((bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull && !e1.ShieldsRaised) ||
+                        (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Shields && e1.ShieldsRaised))
                     {
                       List<Line> lines = bounds.GetTransformedLines(e1.TransformNoRotate);
                       foreach (Line l in lines)

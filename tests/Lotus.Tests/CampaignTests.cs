@@ -90,6 +90,53 @@ namespace TelnoVel.Lotus.Tests
             Assert.Equal("Mission_FailedShipLost", stats.scenarioResultText);
         }
 
+        // a behavior's timer, run as the server runs it once its second is up
+        static void RunTimer(Entity entity, System.Type behavior)
+        {
+            System.TimeSpan second = System.TimeSpan.FromSeconds(1.5);
+            entity.GetBehavior(behavior).Update(new Microsoft.Xna.Framework.GameTime(second, second, second, second));
+        }
+
+        [Fact]
+        public void RescuingTheStrandedPilotMakesHimAWingman()
+        {
+            ZoneServer server = _game.StartScenario(GameType.SinglePlayerCampaign, 2);
+            Field<System.Collections.Generic.List<MissionObjective>>(Mission(server), "_objectives")[0].ObjectiveResult = MissionObjective.Result.Succeeded;
+            Entity victim = (Entity)typeof(Mission02Scenario).GetField("_victim", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(server.Scenario);
+            Assert.True(victim.HasBehavior(typeof(WingmanBehavior)));
+        }
+
+        [Fact]
+        public void AttackersPassOverDestroyedAndDockedEnemies()
+        {
+            ZoneServer server = _game.StartScenario(GameType.SinglePlayerCampaign, 2);
+            Entity attacker = server.Entities.Find(e => e.HasBehavior(typeof(AttackEnemiesBehavior)));
+            bool dock = false;
+            foreach (Entity e in server.Entities)
+                if (e.Team >= 0 && e.Team != attacker.Team)
+                {
+                    if (dock = !dock)
+                        e.Parent = attacker;
+                    else
+                        e.Terminate = true;
+                }
+            RunTimer(attacker, typeof(AttackEnemiesBehavior));
+            Assert.Null(attacker.Target);
+        }
+
+        [Fact]
+        public void AFighterOutOfMissilesLinesUpToLandOnOneCarrier()
+        {
+            ZoneServer server = _game.StartScenario(GameType.SinglePlayerCampaign, 1);
+            Entity fighter = server.Entities.Find(e => e.HasBehavior(typeof(RearmBehavior)) && e.Weapons.Exists(w => w.maxAmmo > 0 && w.category == Entity.Weapon.Category.Missile));
+            // a second carrier of the fighter's team
+            server.AddEntity(fighter.Team, "capital1", new Microsoft.Xna.Framework.Vector3(0, 0, 3000), 0f);
+            foreach (Entity.Weapon weapon in fighter.Weapons)
+                weapon.currentAmmo = 0;
+            RunTimer(fighter, typeof(RearmBehavior));
+            Assert.Single(fighter.Behaviors, b => b is LineUpForLandingBehavior);
+        }
+
         [Fact]
         public void SuccessUnlocksTheNextMissionUpToTheLast()
         {

@@ -76,12 +76,17 @@ namespace TelnoVel.Lotus.Tests
                 host.Type(Enter);
                 host.WaitFor(Text("Mission_ProceedFirstWaypoint"), "HULL", "Alpha", "Beta");
                 joiner.WaitFor(Text("Mission_ProceedFirstWaypoint"), "HULL", "Alpha", "Beta");
-                // the host leaves: the session ends on the joiner
+                // the host leaves while the joiner has paused: the session ends on the joiner,
+                // which goes back to the network menu once
+                joiner.Type(Escape);
+                joiner.WaitFor("Resume", "Exit Game");
                 host.Type(Escape);
                 host.WaitFor("Resume", "Exit Game");
                 host.Type(Down, Enter);
                 host.WaitFor("Co-op Campaign - Missions");
                 joiner.WaitFor("Co-op Campaign", "Create Game", "Find Game");
+                joiner.Type(Enter);
+                joiner.WaitFor("Co-op Campaign - Find Game");
             }
         }
 

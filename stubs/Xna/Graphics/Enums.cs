@@ -43,7 +43,8 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public enum SpriteSortMode
     {
-        Deferred
+        Deferred,
+        Immediate
     }
 
     public enum SurfaceFormat

@@ -1018,7 +1018,7 @@ namespace TelnoVel.Lotus.Zone
                 {
                   foreach (EntityBounds bounds in e1.EntityBounds)
                   {
-                    if ((bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull && !e1.ShieldsRaised) ||
+                    if (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull ||
                         (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Shields && e1.ShieldsRaised))
                     {
                       List<Line> lines = bounds.GetTransformedLines(e1.TransformNoRotate);

@@ -90,11 +90,11 @@ namespace TelnoVel.Lotus.Tests
             Assert.Equal("Mission_FailedShipLost", stats.scenarioResultText);
         }
 
-        // a behavior's timer, run as the server runs it once its second is up
+        // a behavior's one-second timer, run as the server runs it once the time is up
         static void RunTimer(Entity entity, System.Type behavior)
         {
-            System.TimeSpan second = System.TimeSpan.FromSeconds(1.5);
-            entity.GetBehavior(behavior).Update(new Microsoft.Xna.Framework.GameTime(second, second, second, second));
+            System.TimeSpan elapsed = System.TimeSpan.FromSeconds(1.5);
+            entity.GetBehavior(behavior).Update(new Microsoft.Xna.Framework.GameTime(elapsed, elapsed, elapsed, elapsed));
         }
 
         [Fact]

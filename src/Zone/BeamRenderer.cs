@@ -23,7 +23,6 @@ namespace TelnoVel.Lotus.Zone
         public BeamRenderer()
         {
             GraphicsDevice graphics = GameMain.Instance.GraphicsDevice;
-            ContentManager content = GameMain.Instance.Content;
             _effect = GameMain.Instance.Assets.GetEffect("beam");
             _worldViewProjParam = _effect.Parameters["worldViewProj"];
             _aspectRatioParam = _effect.Parameters["aspectRatio"];

@@ -159,8 +159,6 @@ namespace TelnoVel.Lotus.Zone
 
         public void DrawModel(GameTime gameTime, EntityModel entityModel, Matrix matWorld, bool drawShields, Color mat0, Color mat1)
         {
-            GraphicsDevice gd = GameMain.Instance.GraphicsDevice;
-
             float gameTimeSeconds = (float)gameTime.TotalGameTime.TotalSeconds;
 
             foreach (Effect effect in entityModel.mat0Effects)
@@ -226,8 +224,6 @@ namespace TelnoVel.Lotus.Zone
 
         public void DrawEntity(GameTime gameTime, Entity entity)
         {
-            GraphicsDevice gd = GameMain.Instance.GraphicsDevice;
-
             // Draw Weapons
             if (entity.Weapons.Count > 0)
             {

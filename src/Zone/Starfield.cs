@@ -76,9 +76,6 @@ namespace TelnoVel.Lotus.Zone
 		 */
 		public Starfield(Vector2 position)
 		{
-			GraphicsDevice gd = GameMain.Instance.GraphicsDevice;
-			ContentManager cm = GameMain.Instance.Content;
-
 			_starfieldEffect = GameMain.Instance.Assets.GetEffect("starfield");
 			_starfieldEffectPosition = _starfieldEffect.Parameters["Position"];
 			_starfieldEffectAspectRatio = _starfieldEffect.Parameters["AspectRatio"];

@@ -51,8 +51,6 @@ namespace TelnoVel.Lotus.Zone
 
         public void LoadContent()
         {
-            GraphicsDevice graphicsDevice = GameMain.Instance.GraphicsDevice;
-
             _entityRenderer = new EntityRenderer();
             _beamRenderer = new BeamRenderer();
             _explosionParticles = new ExplosionParticleSystem();
@@ -1169,7 +1167,6 @@ namespace TelnoVel.Lotus.Zone
             if (_playerShipLastMoveTime < timeTotal - 0.1f && !(_playerShip.Command is LaunchMoveCommand) && !(_playerShip.Command is LandMoveCommand) && _playerShip.Parent == null)
             {
                 // raw movement
-                GamePadThumbSticks thumbSticks = gamepadState.ThumbSticks;
                 float thumbX = gamepadState.ThumbSticks.Left.X;
                 float thumbY = gamepadState.ThumbSticks.Left.Y;
                 float thrustTarget = 0.0f;
@@ -1515,8 +1512,6 @@ namespace TelnoVel.Lotus.Zone
                 return;
             }
 
-            Viewport viewport = GameMain.Instance.GraphicsDevice.Viewport;
-
             // frame the player ship and its points of interest
             if (_playerShip != null)
             {
@@ -1851,8 +1846,6 @@ namespace TelnoVel.Lotus.Zone
 
         private void DrawLog(GameTime gameTime)
         {
-            float timeElapsed = (float)gameTime.ElapsedGameTime.TotalSeconds;
-
             Rectangle safeArea = GameMain.Instance.SafeArea;
             Vector2 logPos = new Vector2(safeArea.X + 36, safeArea.Y + 70);
 

@@ -605,7 +605,7 @@ namespace TelnoVel.Lotus.Zone
 		{
 			if (energyTarget < currentEnergy)
 			{
-				float x = (float)Math.Min(currentEnergy - energyTarget, transferRate);
+				float x = Math.Min(currentEnergy - energyTarget, transferRate);
 				currentEnergy -= x;
 				// apply efficiency
 				energyToDistribute += (x * _energyTransferEfficiency);
@@ -616,7 +616,7 @@ namespace TelnoVel.Lotus.Zone
 		{
 			if (energyTarget > currentEnergy)
 			{
-				energyToDistribute = (float)Math.Min(energyTarget - currentEnergy, energyToDistribute);
+				energyToDistribute = Math.Min(energyTarget - currentEnergy, energyToDistribute);
 				currentEnergy += energyToDistribute;
 			}
 		}

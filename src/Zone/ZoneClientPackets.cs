@@ -49,7 +49,7 @@ public class ZoneClientUpdateVisiblePacket : ZoneClientPacket
 
 	public override void Pack(NetworkPacketWriter pw)
 	{
-		pw.WritePackedInt((int)entityId);
+		pw.WritePackedInt(entityId);
 		pw.Write(visible);
 		pw.Write(stealth);
 	}
@@ -76,7 +76,7 @@ public class ZoneClientUpdateHardPointDefaultTargetsPacket : ZoneClientPacket
 
 	public override void Pack(NetworkPacketWriter pw)
 	{
-		pw.WritePackedInt((int) entityId);
+		pw.WritePackedInt(entityId);
 		pw.WriteIntList(hpDefaultTargets);
 	}
 
@@ -148,7 +148,7 @@ public class ZoneClientLogMessagePacket : ZoneClientPacket
 	{
 		pw.Write(message);
 		pw.Write(param);
-		pw.WritePackedInt((int) entityId);
+		pw.WritePackedInt(entityId);
 	}
 
 	public override void Unpack(NetworkPacketReader pr)
@@ -200,8 +200,8 @@ public class ZoneClientShowProgressPacket : ZoneClientPacket
 	public override void Pack(NetworkPacketWriter pw)
 	{
 		pw.Write(format);
-		pw.WritePackedInt((int) remaining);
-		pw.WritePackedInt((int) total);
+		pw.WritePackedInt(remaining);
+		pw.WritePackedInt(total);
 	}
 
 	public override void Unpack(NetworkPacketReader pr)

@@ -78,11 +78,9 @@ namespace TelnoVel.Lotus.Zone
       }
       else if (GameMain.Instance.Network.IsInSession)
       {
-        NetworkGamer gamer;
         ZonePlayer player;
-        foreach (NetworkGamer g in GameMain.Instance.Network.Session.AllGamers)
+        foreach (NetworkGamer gamer in GameMain.Instance.Network.Session.AllGamers)
         {
-          gamer = (NetworkGamer)g;
           player = new ZonePlayer();
           player.Id = gamer.Id;
           player.Name = gamer.Gamertag;

@@ -45,7 +45,7 @@ public class ZoneServerCommandPacket : ZoneServerPacket
 
 	public override void Pack(NetworkPacketWriter pw)
 	{
-		pw.WritePackedInt((int) entityId);
+		pw.WritePackedInt(entityId);
 		pw.WritePacket(command);
 	}
 

@@ -752,8 +752,8 @@ namespace TelnoVel.Lotus.Zone
 			_velocity *= (info.GameControlsSimple ? GameConstants.VelocityDamp_Simple : GameConstants.VelocityDamp_Advanced);
 			_angularVel *= (info.GameControlsSimple ? GameConstants.AngularVelocityDamp_Simple : GameConstants.AngularVelocityDamp_Advanced);
 
-			_fixup *= 0.95f;
-			_angularFixup *= 0.95f;
+			_fixup *= GameConstants.FixupDamp;
+			_angularFixup *= GameConstants.AngularFixupDamp;
 
 			if (Helpers.IsNaN(_fixup) || Helpers.IsNaN(_velocity) || Helpers.IsNaN(_position))
 			{

@@ -527,10 +527,10 @@ namespace TelnoVel.Lotus.Zone
 			GameMain.Instance.EntityConfig.LoadEntity(name, ref entity);
 
 			// handle difficulty mods
-			GameInfo i = GameMain.Instance.Info;
-			if ((i.IsCampaign || (i.IsSkirmish && i.IsSinglePlayer)))
+			GameInfo info = GameMain.Instance.Info;
+			if ((info.IsCampaign || (info.IsSkirmish && info.IsSinglePlayer)))
 			{
-				if ((i.gameDifficulty == GameDifficulty.Easy && team == 0) || (i.gameDifficulty == GameDifficulty.Hard && team > 0))
+				if ((info.gameDifficulty == GameDifficulty.Easy && team == 0) || (info.gameDifficulty == GameDifficulty.Hard && team > 0))
 				{
 					// increase hit points and energy
 					entity.MaxHitPoints *= 1.5f;

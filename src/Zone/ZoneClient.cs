@@ -1426,10 +1426,10 @@ namespace TelnoVel.Lotus.Zone
                     }
                     if (entity.Position.Y < -250.0f)
                     {
-                        int num = entity.HardPoints.Count;
-                        for (int j = 0; j < GameConstants.BigExplosionParticles * num; j++)
+                        int hardPointCount = entity.HardPoints.Count;
+                        for (int j = 0; j < GameConstants.BigExplosionParticles * hardPointCount; j++)
                         {
-                            _explosionParticles.AddParticle(Vector3.Transform(entity.HardPoints[j % num].position, entity.Transform), entity.Velocity);
+                            _explosionParticles.AddParticle(Vector3.Transform(entity.HardPoints[j % hardPointCount].position, entity.Transform), entity.Velocity);
                         }
                         GameMain.Instance.Assets.PlaySound("explosion_ship");
                         _entitiesToTerminate.RemoveAt(i--);

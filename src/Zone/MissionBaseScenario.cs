@@ -150,8 +150,6 @@ namespace TelnoVel.Lotus.Zone
 
         protected void AddPlayerEntities(List<string> entityNames, int minPlayers, int maxPlayers, bool playerIsCarrier, float entityAngPos)
         {
-            var networkManager = GameMain.Instance.Network;
-
             _playerEntityNames = entityNames;
             _idxPlayerEntityNames = 0;
             
@@ -427,7 +425,7 @@ namespace TelnoVel.Lotus.Zone
             leader.Behaviors.Add(new WeaponTargetBehavior(_server, leader, WeaponTargetBehavior.Filter.AllEnemies));
             leader.Behaviors.Add(new WeaponTriggerBehavior(leader));
             leader.Behaviors.Add(new RearmBehavior(_server, leader));
-            if ((Team)team == Team.Enemy && !shipName.StartsWith("drone"))
+            if (team == Team.Enemy && !shipName.StartsWith("drone"))
             {
                 leader.Behaviors.Add(new EnemyBehavior(_server, leader));
             }
@@ -443,7 +441,7 @@ namespace TelnoVel.Lotus.Zone
                 wingman.Behaviors.Add(new WeaponTriggerBehavior(wingman));
                 wingman.Behaviors.Add(new RearmBehavior(_server, wingman));
                 leader = wingman;
-                if ((Team)team == Team.Enemy && !shipName.StartsWith("drone"))
+                if (team == Team.Enemy && !shipName.StartsWith("drone"))
                 {
                     wingman.Behaviors.Add(new EnemyBehavior(_server, wingman));
                 }
@@ -489,7 +487,7 @@ namespace TelnoVel.Lotus.Zone
             }
             leader.Behaviors.Add(new WeaponTriggerBehavior(leader));
             leader.Behaviors.Add(new RearmBehavior(_server, leader));
-            if ((Team)team == Team.Enemy && !shipName.StartsWith("drone"))
+            if (team == Team.Enemy && !shipName.StartsWith("drone"))
             {
                 leader.Behaviors.Add(new EnemyBehavior(_server, leader));
             }
@@ -510,7 +508,7 @@ namespace TelnoVel.Lotus.Zone
                 wingman.Behaviors.Add(new WeaponTargetBehavior(_server, wingman, WeaponTargetBehavior.Filter.Threats));
                 wingman.Behaviors.Add(new WeaponTriggerBehavior(wingman));
                 wingman.Behaviors.Add(new RearmBehavior(_server, wingman));
-                if ((Team)team == Team.Enemy && !shipName.StartsWith("drone"))
+                if (team == Team.Enemy && !shipName.StartsWith("drone"))
                 {
                     wingman.Behaviors.Add(new EnemyBehavior(_server, wingman));
                 }

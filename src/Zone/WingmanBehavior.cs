@@ -16,7 +16,7 @@ namespace TelnoVel.Lotus.Zone
 
         private ZoneServer _server;
 
-        private float _lastDamageReport = _idleDist;
+        private float _lastDamageReport = 100.0f;
 
         public WingmanBehavior(ZoneServer server, Entity entity)
             : base(entity)
@@ -161,7 +161,7 @@ namespace TelnoVel.Lotus.Zone
                 }
                 else if (source.Team > 0)
                 {
-                    float hp = (_idleDist * _entity.CurrentHitPoints) / _entity.MaxHitPoints;
+                    float hp = (100.0f * _entity.CurrentHitPoints) / _entity.MaxHitPoints;
 
                     // Only say something when our health drops a significant amount
                     if (_lastDamageReport - hp >= 10.0f)

@@ -24,7 +24,7 @@ namespace TelnoVel.Lotus.Zone
             float cycle_pos = (float)(gameTime.TotalGameTime.TotalSeconds) % cycle_time;
             bool b0 = (cycle_pos < _triggerCycleOn) &&  _entity.Parent == null;
             
-            for (int i = 0; i < 5; i++)
+            for (int i = 0; i < (int)Entity.Weapon.Trigger._Count; i++)
             {
                 bool b1 = false;
                 

@@ -22,13 +22,13 @@ namespace TelnoVel.Lotus.Zone
         {
             float cycle_time = _triggerCycleOn + _triggerCycleOff;
             float cycle_pos = (float)(gameTime.TotalGameTime.TotalSeconds) % cycle_time;
-            bool b0 = (cycle_pos < _triggerCycleOn) &&  _entity.Parent == null;
+            bool cycleOn = (cycle_pos < _triggerCycleOn) &&  _entity.Parent == null;
             
             for (int i = 0; i < (int)Entity.Weapon.Trigger._Count; i++)
             {
-                bool b1 = false;
+                bool hasTarget = false;
                 
-                if (b0)
+                if (cycleOn)
                 {
                     foreach (Entity.Weapon weapon in _entity.Weapons)
                         if (IsWeaponAvailable(weapon) && (int)weapon.trigger == i)
@@ -40,7 +40,7 @@ namespace TelnoVel.Lotus.Zone
                                 if (target != null)
                                     if (target.CalculateWeaponEffectiveness(weapon) > 0)
                                     {
-                                        b1 = true;
+                                        hasTarget = true;
                                         break;
                                     }
                             }
@@ -49,12 +49,12 @@ namespace TelnoVel.Lotus.Zone
                                     if (target.CalculateWeaponEffectiveness(weapon) > 0)
                                         if (Vector3.Distance(_entity.Position, target.Position) < 0.5f * target.Velocity.Length())
                                         {
-                                            b1 = true;
+                                            hasTarget = true;
                                             break;
                                         }
                         }
                 }
-                _entity.Trigger[i] = b0 && b1;
+                _entity.Trigger[i] = cycleOn && hasTarget;
             }
             
             return base.Update(gameTime);

@@ -131,7 +131,7 @@ namespace TelnoVel.Lotus.Zone
         {
             if (_respawnCount > 0)
             {
-                (trigger as MissionTriggerRespawn).Reset(AddWing(Team.Enemy, "ship3", 1 + 1, Vector3.Zero, null, _enemyCarrier), _respawnInterval);
+                (trigger as MissionTriggerRespawn).Reset(AddWing(Team.Enemy, "ship3", 2, Vector3.Zero, null, _enemyCarrier), _respawnInterval);
                 _respawnCount--;
             }
         }

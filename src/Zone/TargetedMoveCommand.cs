@@ -59,8 +59,8 @@ namespace TelnoVel.Lotus.Zone
             }
             else
             {
-                float angAv = (float)Math.Atan2(entity.Position.Z - _target.Z, _target.X - entity.Position.X);
-                float angRot = angAv - entity.AngularPos;
+                float targetAngle = (float)Math.Atan2(entity.Position.Z - _target.Z, _target.X - entity.Position.X);
+                float angRot = targetAngle - entity.AngularPos;
                 if (angRot > MathHelper.Pi)
                 {
                     angRot -= MathHelper.TwoPi;
@@ -70,8 +70,8 @@ namespace TelnoVel.Lotus.Zone
                     angRot += MathHelper.TwoPi;
                 }
                 angularAcc = entity.TurnRate * MathHelper.Clamp(_angularController.Evaluate(angRot), -1.0f, 1.0f);
-                float rg = 1.0f - Math.Abs(angRot) / MathHelper.Pi;
-                acceleration = entity.Direction * rg * entity.Thrust * entity.InvMass;
+                float thrust = 1.0f - Math.Abs(angRot) / MathHelper.Pi;
+                acceleration = entity.Direction * thrust * entity.Thrust * entity.InvMass;
                 if (dist < _fullAccDist)
                 {
                     acceleration -= entity.Velocity;

@@ -21,7 +21,7 @@ namespace TelnoVel.Lotus.Zone
             {
                 // Find the closest and most effective target among enemies.
                 Entity result = null;
-                float closestResult = 0.0f;
+                float bestEffectiveness = 0.0f;
                 float closestDist = 0.0f;
 
                 foreach (Entity entity in _server.Entities)
@@ -33,11 +33,11 @@ namespace TelnoVel.Lotus.Zone
                         {
                             float d = _entity.DistanceToEntity(entity);
                             if (result == null || 
-                                effectiveness > closestResult || 
-                                (effectiveness == closestResult && d < closestDist))
+                                effectiveness > bestEffectiveness || 
+                                (effectiveness == bestEffectiveness && d < closestDist))
                             {
                                 result = entity;
-                                closestResult = effectiveness;
+                                bestEffectiveness = effectiveness;
                                 closestDist = d;
                             }
                         }

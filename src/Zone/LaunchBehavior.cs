@@ -47,13 +47,13 @@ namespace TelnoVel.Lotus.Zone
 
         public override bool Update(GameTime gameTime)
         {
-            float elapsedTime = (float)gameTime.TotalGameTime.TotalSeconds;
+            float currentTime = (float)gameTime.TotalGameTime.TotalSeconds;
 
             // check if launch has started
             if (!_launchStarted && _launchHost.IsAtHeadOfLaunchQueue(_entity))
             {
                 _launchStarted = true;
-                _launchStartTime = elapsedTime;
+                _launchStartTime = currentTime;
 
                 if (_server.Scenario != null)
                 {

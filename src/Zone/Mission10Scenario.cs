@@ -148,8 +148,8 @@ namespace TelnoVel.Lotus.Zone
             AddLink(_lotusDevice[19], 0, _lotusDevice[20], 1);
             AddLink(_lotusDevice[20], 0, _lotusDevice[9], 2);
 
-            foreach (Entity link in _lotusDevice)
-                _server.SendUpdateLinks(link);
+            foreach (Entity part in _lotusDevice)
+                _server.SendUpdateLinks(part);
 
             MissionTriggerRespawn respawnTrigger = new MissionTriggerRespawn(this, new List<Entity>(), _respawnInterval);
             respawnTrigger.OnTriggerActivate += new ScenarioTriggerEvent(respawnTrigger_OnTriggerActivate);
@@ -203,17 +203,17 @@ namespace TelnoVel.Lotus.Zone
         {
             RemoveTrigger(trigger);
 
-            bool canTip = false;
+            bool partDestroyed = false;
             foreach (Entity entity in _lotusDevice)
             {
                 if (entity.Terminate)
                 {
-                    canTip = true;
+                    partDestroyed = true;
                     break;
                 }
             }
 
-            if (!canTip)
+            if (!partDestroyed)
                 _server.SendLogMessage("M10_MoveThePlatforms", string.Empty, _playerWingman[0].Id);
         }
 

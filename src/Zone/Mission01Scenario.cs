@@ -12,8 +12,7 @@ namespace TelnoVel.Lotus.Zone
 
         Entity AddSatelliteEntity(Vector3 entityPos)
         {
-            Entity satellite = _server.AddEntity(1, "satellite1", entityPos);
-            return satellite;
+            return _server.AddEntity(1, "satellite1", entityPos);
         }
 
         /// <summary>

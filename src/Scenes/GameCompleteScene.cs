@@ -152,7 +152,7 @@ namespace TelnoVel.Lotus.Scenes
                 if (net.IsHost)
                 {
                     net.EndGame();
-                    net.Session.SessionProperties[3] = info.GameScenario;
+                    net.Session.SessionProperties[NumProp.GameScenario] = info.GameScenario;
                 }
 
                 // See if we get a voice to say this

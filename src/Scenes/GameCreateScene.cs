@@ -28,11 +28,11 @@ public class GameCreateScene : MenuSceneBase
 
 			// Create a session properties object representing the type of session we are creating.
 			NetworkSessionProperties props = new NetworkSessionProperties();
-			props[0] = gameInfo.gameVersion;
-			props[1] = (int)gameInfo.gameType;
-			props[2] = (int)gameInfo.gameDifficulty;
-			props[3] = gameInfo.GameScenario;
-			props[4] = (int)gameInfo.gameControls;
+			props[NumProp.GameVersion] = gameInfo.gameVersion;
+			props[NumProp.GameType] = (int)gameInfo.gameType;
+			props[NumProp.GameDifficulty] = (int)gameInfo.gameDifficulty;
+			props[NumProp.GameScenario] = gameInfo.GameScenario;
+			props[NumProp.GameControls] = (int)gameInfo.gameControls;
 
 			network.HostGame(gameInfo.sessionType, props, maxPlayers, maxTeams, privateSession);
 

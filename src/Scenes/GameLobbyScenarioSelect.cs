@@ -61,7 +61,7 @@ namespace TelnoVel.Lotus.Scenes
 		{
 			NetworkManager networkManager = GameMain.Instance.Network;
 
-			networkManager.Session.SessionProperties[3] = (int)item.Tag;
+			networkManager.Session.SessionProperties[NumProp.GameScenario] = (int)item.Tag;
 
 			Parent.RemoveChild(this);
 		}

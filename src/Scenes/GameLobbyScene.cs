@@ -100,10 +100,10 @@ namespace TelnoVel.Lotus.Scenes
 
             // These property indices must agree with UpdateScenario, which also reads the scenario
             // from index 3 each frame to detect changes.
-            info.gameType = (GameType)network.Session.SessionProperties[1].Value;
-            info.gameDifficulty = (GameDifficulty)network.Session.SessionProperties[2].Value;
-            info.GameScenario = network.Session.SessionProperties[3].Value;
-            info.gameControls = (GameControls)network.Session.SessionProperties[4].Value;
+            info.gameType = (GameType)network.Session.SessionProperties[NumProp.GameType].Value;
+            info.gameDifficulty = (GameDifficulty)network.Session.SessionProperties[NumProp.GameDifficulty].Value;
+            info.GameScenario = network.Session.SessionProperties[NumProp.GameScenario].Value;
+            info.gameControls = (GameControls)network.Session.SessionProperties[NumProp.GameControls].Value;
 
             _textScenario.Text = info.GetScenarioName(info.GameScenario);
             // For skirmish games, the player count follows the session's gamer capacity rather
@@ -289,9 +289,9 @@ namespace TelnoVel.Lotus.Scenes
             NetworkManager network = GameMain.Instance.Network;
             GameInfo info = GameMain.Instance.Info;
 
-            if (info.GameScenario != (network.Session.SessionProperties[3].Value))
+            if (info.GameScenario != (network.Session.SessionProperties[NumProp.GameScenario].Value))
             {
-                info.GameScenario = network.Session.SessionProperties[3].Value;
+                info.GameScenario = network.Session.SessionProperties[NumProp.GameScenario].Value;
 
                 // Resizing the team count changes SessionMaxTeams, which UpdateList reads on the
                 // next frame to redistribute rows and open slots.

@@ -35,7 +35,6 @@ namespace TelnoVel.Lotus.Scenes
         {
             StringTable strings = GameMain.Instance.Strings;
             NetworkManager network = GameMain.Instance.Network;
-            GameInfo info = GameMain.Instance.Info;
 
             // header
             SetMenuTitle(GetGameTypeText() + strings.Get("HeaderSpacer") + strings.Get("HeaderGameLobby"));
@@ -307,7 +306,6 @@ namespace TelnoVel.Lotus.Scenes
 
         protected override void OnUpdate(GameTime gameTime)
         {
-            GameInfo info = GameMain.Instance.Info;
             NetworkManager network = GameMain.Instance.Network;
 
             switch (network.State)

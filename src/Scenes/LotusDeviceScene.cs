@@ -250,7 +250,6 @@ namespace TelnoVel.Lotus.Scenes
                 return;
 
             GraphicsDevice device = GameMain.Instance.GraphicsDevice;
-            SpriteBatch sprites = GameMain.Instance.SpriteBatch;
 
             // Lazily create render target and depth stencil.
             if (_depthStencil == null)

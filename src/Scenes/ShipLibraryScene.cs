@@ -246,7 +246,7 @@ namespace TelnoVel.Lotus.Scenes
             // Separate alpha blending is switched off before the target is unbound, so later
             // drawing uses the normal blend.
             graphics.RenderState.SeparateAlphaBlendEnabled = false;
-            graphics.SetRenderTarget(0, (RenderTarget2D)null);
+            graphics.SetRenderTarget(0, null);
             graphics.DepthStencilBuffer = oldDepthStencil;
         }
 

@@ -23,7 +23,7 @@ namespace TelnoVel.Lotus.Scenes
 
         GuiText _textHelp;
         GuiList _listMenu;
-        GuiObject _selectStoragaeDeviceBtn;
+        GuiObject _selectStorageDeviceBtn;
 
         public MainMenuScene()
             : base()
@@ -32,7 +32,7 @@ namespace TelnoVel.Lotus.Scenes
             SetMenuButton(220, 635, "Buttons/buttonA", GameMain.Instance.Strings.Get("ButtonSelect"));
             SetText(950, 645, GameMain.Instance.Strings.Get("Version"));
 
-            _selectStoragaeDeviceBtn = SetMenuButton(420, 635, "Buttons/buttonX", GameMain.Instance.Strings.Get("ButtonSelectStorageDevice"));
+            _selectStorageDeviceBtn = SetMenuButton(420, 635, "Buttons/buttonX", GameMain.Instance.Strings.Get("ButtonSelectStorageDevice"));
 
             _textHelp = new GuiText();
             _textHelp.SetPosition(675, 240);
@@ -65,7 +65,7 @@ namespace TelnoVel.Lotus.Scenes
             UpdateMenuHelp(Actions.SinglePlayerCampaign);
 
             var sm = GameMain.Instance.Storage;
-            _selectStoragaeDeviceBtn.IsShown = (sm.IsStorageAllowed && !sm.IsStorageDeviceValid);
+            _selectStorageDeviceBtn.IsShown = (sm.IsStorageAllowed && !sm.IsStorageDeviceValid);
         }
 
         public override void OnTrialModeChanged(bool trialMode)
@@ -189,7 +189,7 @@ namespace TelnoVel.Lotus.Scenes
 
         protected override bool OnButtonUp(Buttons btn, PlayerIndex idx)
         {
-            if ((btn == Buttons.X) && _selectStoragaeDeviceBtn.IsShown)
+            if ((btn == Buttons.X) && _selectStorageDeviceBtn.IsShown)
             {
                 GameMain.Instance.Storage.SelectStorageDevice();
                 return true;
@@ -205,7 +205,7 @@ namespace TelnoVel.Lotus.Scenes
                 _sceneMgr.NavigateForward(new ExitScene(), false, SceneManager.TransType.FastFade);
                 return true;
             }
-            else if ((key == Keys.X) && _selectStoragaeDeviceBtn.IsShown)
+            else if ((key == Keys.X) && _selectStorageDeviceBtn.IsShown)
             {
                 GameMain.Instance.Storage.SelectStorageDevice();
                 return true;

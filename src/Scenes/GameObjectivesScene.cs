@@ -48,12 +48,12 @@ namespace TelnoVel.Lotus.Scenes
             _objShip.SetSize(_sizeShip, _sizeShip);
             AddChild(_objShip);
 
-            string description = gameInfo.GetScenarioObjectivesKey(gameInfo.GameScenario);
+            string objectivesKey = gameInfo.GetScenarioObjectivesKey(gameInfo.GameScenario);
             GuiText guiText = new GuiText();
             guiText.SetPosition(240, 140);
             guiText.SetSize(325, _sizeShip);
             guiText.TextColor = Color.White;
-            guiText.Text = strings.Get(description);
+            guiText.Text = strings.Get(objectivesKey);
             AddChild(guiText);
 
             GuiImage guiOverlay = new GuiImage();

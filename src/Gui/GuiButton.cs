@@ -57,8 +57,7 @@ namespace TelnoVel.Lotus.Gui
         public GuiButton()
             : base()
         {
-            XnaVisualButton visual = new XnaVisualButton();
-            this.Visual = visual;
+            this.Visual = new XnaVisualButton();
 
             _text = new GuiText();
             _text.TextAlignment = TextAlignment.HCenter | TextAlignment.VCenter;

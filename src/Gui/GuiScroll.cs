@@ -55,7 +55,6 @@ namespace TelnoVel.Lotus.Gui
 
                 state = GuiInput.Instance.GamePadState(GameMain.Instance.ActivePlayer);
 
-                double t = gameTime.ElapsedGameTime.TotalSeconds;
                 int x = (int)(-state.ThumbSticks.Left.X * _scrollSpeed);
                 int y = (int)(state.ThumbSticks.Left.Y * _scrollSpeed);
 

@@ -57,8 +57,8 @@ namespace TelnoVel.Lotus.Gui
             {
                 _state = ButtonState.Focus;
                 if (prevState != ButtonState.Focus)
-                    _highlightTimeOffset = tnow - ((float)Math.Asin((double)((_highlight - 0.5f) / 0.5f)) / MathHelper.TwoPi);
-                _highlight = 0.5f + 0.5f * (float)Math.Sin((double)((tnow - _highlightTimeOffset) * MathHelper.TwoPi));
+                    _highlightTimeOffset = tnow - ((float)Math.Asin((_highlight - 0.5f) / 0.5f) / MathHelper.TwoPi);
+                _highlight = 0.5f + 0.5f * (float)Math.Sin((tnow - _highlightTimeOffset) * MathHelper.TwoPi);
             }
             else
             {

@@ -27,7 +27,7 @@ public class XnaVisualImage : GuiVisual
 		if (_tex != null)
 		{
 			// Draw the image.
-			Color color = new Color(_guiImage.ImageColor, (byte)((float)_guiImage.ImageColor.A * opacity));
+			Color color = new Color(_guiImage.ImageColor, (byte)(_guiImage.ImageColor.A * opacity));
 			Rectangle rect = new Rectangle(0, 0, _guiImage.Rect.Width, _guiImage.Rect.Height);
 			SpriteBatch batch = GameMain.Instance.SpriteBatch;
 

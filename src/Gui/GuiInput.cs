@@ -46,7 +46,7 @@ public class GuiInput
 		for (int i = 0; i < 4; ++i) {
     		_gamePadState[i] = GamePad.GetState((PlayerIndex)i);
 		}
-		_dirRepeatTimes = new float[4];
+		_dirRepeatTimes = new float[(int)Direction._Count];
 	}
 	#endregion
 

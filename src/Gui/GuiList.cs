@@ -189,14 +189,14 @@ namespace TelnoVel.Lotus.Gui
 
         public GuiListItem AddListItem(String text, Object tag)
         {
-            GuiListItem i = new GuiListItem();
-            i.Text = text;
-            i.Tag = tag;
-            i.OnPressed += new GuiButtonPressedEventHandler(ListItemPressed);
-            this.AddChild(i);
+            GuiListItem item = new GuiListItem();
+            item.Text = text;
+            item.Tag = tag;
+            item.OnPressed += new GuiButtonPressedEventHandler(ListItemPressed);
+            this.AddChild(item);
             // Marks the layout stale; the new item is not positioned until UpdateListItems runs.
             _dirty = true;
-            return i;
+            return item;
         }
 
         /// <summary>

@@ -31,11 +31,11 @@ namespace TelnoVel.Lotus.Gui
             if (_renderTarget != null)
             {
                 Color myColor = new Color(1f, 1f, 1f, opacity);
-                Rectangle oldRect = new Rectangle(0, 0, _guiObj.Rect.Width, _guiObj.Rect.Height);
+                Rectangle rect = new Rectangle(0, 0, _guiObj.Rect.Width, _guiObj.Rect.Height);
 
                 SpriteBatch spriteBatch = GameMain.Instance.SpriteBatch;
                 spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.Deferred, SaveStateMode.None, matWorld);
-                spriteBatch.Draw(_renderTarget.GetTexture(), oldRect, myColor);
+                spriteBatch.Draw(_renderTarget.GetTexture(), rect, myColor);
                 spriteBatch.End();
             }
         }

@@ -18,8 +18,7 @@ namespace TelnoVel.Lotus.Network
 
         public int ReadPackedInt()
         {
-            int bi = Read7BitEncodedInt() - 1;
-            return bi;
+            return Read7BitEncodedInt() - 1;
         }
 
         public NetworkPacket ReadPacket()
@@ -126,8 +125,7 @@ namespace TelnoVel.Lotus.Network
                 {
                     length = (int)remaining;
                 }
-                byte[] bytes = ReadBytes(length);
-                return bytes;
+                return ReadBytes(length);
             }
 
             // Read in chunks so memory grows only with the data actually received

@@ -76,8 +76,7 @@ namespace TelnoVel.Lotus.Network
 
             foreach (float f in list)
             {
-                float fTemp = (float)f;
-                Write(fTemp);
+                Write(f);
             }
         }
 

@@ -23,7 +23,7 @@ namespace TelnoVel.Lotus.Network
 
         public NetworkPacket ReadPacket()
         {
-            NetworkPacket obj = null;
+            NetworkPacket packet = null;
 
             int classID = Read7BitEncodedInt();
 
@@ -35,11 +35,11 @@ namespace TelnoVel.Lotus.Network
                 {
                     throw new InvalidDataException(String.Format("Unknown packet classId {0}.", classID));
                 }
-                obj = (NetworkPacket)Activator.CreateInstance(packetType);
-                obj.Unpack(this);
+                packet = (NetworkPacket)Activator.CreateInstance(packetType);
+                packet.Unpack(this);
             }
 
-            return obj;
+            return packet;
         }
 
         public ArrayList ReadArrayList()

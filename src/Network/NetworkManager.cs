@@ -628,23 +628,23 @@ namespace TelnoVel.Lotus.Network
         //	Loop a packet back to this machine without going through a session.
         public void SendToLoopback(NetworkPacket packet)
         {
-            NetworkPacket p2;
-            long n1;
-            long n2;
+            NetworkPacket loopedPacket;
+            long bytesWritten;
+            long bytesRead;
             lock (_sendBuf)
             {
                 MemoryStream sendmem = new MemoryStream(_sendBuf, 0, _maxPacketSize);
                 NetworkPacketWriter wp = new NetworkPacketWriter(sendmem);
                 wp.WritePacket(packet);
-                n1 = sendmem.Position;
+                bytesWritten = sendmem.Position;
                 sendmem.Position = 0;
                 NetworkPacketReader rp = new NetworkPacketReader(sendmem);
-                p2 = rp.ReadPacket();
-                n2 = sendmem.Position;
+                loopedPacket = rp.ReadPacket();
+                bytesRead = sendmem.Position;
             }
-            if (n1 != n2)
+            if (bytesWritten != bytesRead)
                 throw new Exception();
-            RecievePacket(null, p2);
+            RecievePacket(null, loopedPacket);
             _recvCount++;
         }
 

@@ -7,9 +7,6 @@ using TelnoVel.Lotus.Scenes;
 using TelnoVel.Lotus.Network;
 using TelnoVel.Lotus.Zone;
 
-using NetState = TelnoVel.Lotus.Network.NetworkState;
-using GameProps = TelnoVel.Lotus.GameProperty;
-
 namespace TelnoVel.Lotus
 {
     #region GameMain / Base Game

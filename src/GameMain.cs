@@ -204,8 +204,7 @@ namespace TelnoVel.Lotus
             // graphics (video) device
             _graphics = new GraphicsDeviceManager(this);
             
-            bool wideScreen = true;
-            wideScreen = GraphicsAdapter.DefaultAdapter.IsWideScreen;
+            bool wideScreen = GraphicsAdapter.DefaultAdapter.IsWideScreen;
             _graphics.PreferredBackBufferWidth = wideScreen ? 1280 : 960;
             _graphics.PreferredBackBufferHeight = 720;
             _graphics.PreferMultiSampling = true;

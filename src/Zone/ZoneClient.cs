@@ -1346,8 +1346,8 @@ namespace TelnoVel.Lotus.Zone
                                 {
                                     foreach (EntityBounds bounds in target.EntityBounds)
                                     {
-                                        if ((bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull && !entity.ShieldsRaised) ||
-                                            (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Shields && entity.ShieldsRaised))
+                                        if (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Hull ||
+                                            (bounds.BoundsType == EntityBounds.BoundsTypeEnum.Shields && target.ShieldsRaised))
                                         {
                                             List<Line> lines = bounds.GetTransformedLines(target.TransformNoRotate);
                                             foreach (Line line in lines)

@@ -8,7 +8,6 @@ namespace TelnoVel.Lotus.Zone
     /// </summary>
     public class WingmanBehavior : Behavior
     {
-        private const float _idleDist = 100.0f;
         private const float _targetAcquireDist = 200.0f;
         private const float _targetReleaseDist = 300.0f;
         private const float _targetFollowDist = 50.0f;

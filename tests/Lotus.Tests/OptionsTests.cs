@@ -41,11 +41,11 @@ namespace TelnoVel.Lotus.Tests
             return string.Join("\n", Get("LabelVibrate"), Get(vibrate), Get("LabelVoice"), Get(voice), Get("LabelMusic"), Get(music)) + "\n";
         }
 
-        static GameProcess StartToHelpAndOptions(string storage, bool trialOff)
+        static GameProcess StartToHelpAndOptions(string storage, bool trialOff, string settings = "")
         {
             var game = StartToMainMenu(storage, trialOff);
             game.Type(Down, Down, Down, Down, Enter);
-            game.WaitFor(Get("HeaderHelpOptions"), Get("MenuItemStats"), Get("LabelVibrate"));
+            game.WaitFor(Get("HeaderHelpOptions"), Get("MenuItemStats"), Get("LabelVibrate"), settings);
             return game;
         }
 
@@ -66,9 +66,9 @@ namespace TelnoVel.Lotus.Tests
             foreach (string value in new[] { "<Vibrate>False", "<Voice>False", "<Music>False", "<ScenarioUnlocked>5", "<TotalPlayTime>93784.5", "<EnemyShipsHumanAssists>7" })
                 Assert.Contains(value, saved);
 
-            using (var game = StartToHelpAndOptions(storage, true))
+            // a screen is printed once: the settings read back are awaited with the menu
+            using (var game = StartToHelpAndOptions(storage, true, Settings("MenuItemNo", "MenuItemNo", "MenuItemNo")))
             {
-                game.WaitFor(Settings("MenuItemNo", "MenuItemNo", "MenuItemNo"));
                 game.Type(Down, Down, Down, Enter);
                 // play time over a day shows its total hours
                 string stats = game.WaitFor(Get("HeaderStats"), Get("LabelStatGamesPlayed", 3, 4, 75), Get("LabelStatGamesPlayed", 1, 2, 50));
